@@ -1,0 +1,11 @@
+namespace CaldaVio
+{
+	/// <summary>
+	/// Enum values are ordinal; reordering changes stored numbers.
+	/// </summary>
+	public enum SocialNetwork
+	{
+		Facebook,
+		Twitter
+	}
+}

@@ -1,0 +1,9 @@
+namespace GaldeTix.Web.Classes
+{
+    /// <summary>
+    /// Adds nothing to BaseResponse; only Success and Error are returned.
+    /// </summary>
+    class PushMessageResponse : BaseResponse
+    {
+    }
+}
