@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.Runtime;
 using Android.OS;
-using CYTERIA.Catalog;
 using CYTERIA.NavigationSystem;
 using CYTERIA.Logging;
 using CYTERIA;

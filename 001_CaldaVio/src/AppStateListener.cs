@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Org.Json;
 using System.Threading.Tasks;
 using SQLite;
 using Android.App;
@@ -11,7 +10,6 @@ using Android.Widget;
 using Android.Content;
 using CYTERIA;
 using CaldaVio.DL;
-using System.Diagnostics;
 using CYTERIA.NavigationSystem;
 
 namespace CaldaVio

@@ -1,11 +1,11 @@
 using System;
 using Android.App;
+using CYTERIA;
 using CYTERIA.NavigationSystem;
 using Android.Content;
 using CYTERIA.Logging;
 using Android.Runtime;
 using Android.OS;
-using CYTERIA.Collections;
 
 namespace CaldaVio
 {
@@ -67,7 +67,7 @@ namespace CaldaVio
 				else
 					{
 						Log.Info(this,"creating object for route: {0}",route);
-						CreateObjectForRoute(route);
+						this.CreateObjectForRoute(route);
 					}
 			}
 			else

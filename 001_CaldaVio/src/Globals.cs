@@ -4,11 +4,8 @@ using Android.Content;
 using CYTERIA;
 using CaldaVio.ViewModels;
 using CaldaVio.Models;
-using CaldaVio.Adapters;
-using Android.Locations;
 using SQLite;
 using CYTERIA.Logging;
-using CYTERIA.Catalog;
 
 namespace CaldaVio
 {

@@ -30,8 +30,6 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			global::CYTERIA.AndroidToolkit.Resource.String.library_name = global::CaldaVio.Resource.String.library_name;
 			global::CYTERIA.DownloadManager.Android.Resource.String.library_name = global::CaldaVio.Resource.String.library_name;
 			global::SyreTor.Object.Lite.Android.Resource.String.library_name = global::CaldaVio.Resource.String.library_name;
-			global::SQLiteNet.Android.Resource.String.library_name = global::CaldaVio.Resource.String.library_name;
-			global::SmartFormat.Droid.Resource.String.library_name = global::CaldaVio.Resource.String.library_name;
 			global::GaldeTix.Client.Droid.Resource.String.library_name = global::CaldaVio.Resource.String.library_name;
 		}
 		
@@ -64,6 +62,12 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			
 			// aapt resource value: 0x7f040008
 			public const int fade_out = 2130968584;
+			
+			// aapt resource value: 0x7f040009
+			public const int slide_in_fade = 2130968585;
+			
+			// aapt resource value: 0x7f04000a
+			public const int slide_out = 2130968586;
 			
 			static Animation()
 			{
@@ -2786,6 +2790,9 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			// aapt resource value: 0x7f070025
 			public const int wrap_content = 2131165221;
 			
+			// aapt resource value: 0x7f07011f
+			public const int LoaderContentHost = 2131165471;
+			
 			static Id()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -3045,6 +3052,9 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			
 			// aapt resource value: 0x7f03004b
 			public const int VacanzeCell = 2130903115;
+			
+			// aapt resource value: 0x7f03004c
+			public const int LoaderLayout = 2130903116;
 			
 			static Layout()
 			{

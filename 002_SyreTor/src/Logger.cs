@@ -22,7 +22,7 @@ namespace SyreTor
         /// String senders are used as the tag as they stand; any other object is tagged with its
         /// type name. A null sender would throw here.
         /// </summary>
-        private static string getTag (Object sender) {
+        private static string getTag (object sender) {
            string tag;
            if (sender is string)
               tag = sender as string;
@@ -31,29 +31,29 @@ namespace SyreTor
            return tag;
         }
 
-        public static void Trace(Object sender, string trace)
+        public static void Trace(object sender, string trace)
         {
         }
 
-        public static void Debug(Object sender, string debug)
+        public static void Debug(object sender, string debug)
         {
             fixString(ref debug);
             Console.WriteLine("DBG|{0}|{1}", getTag(sender), debug);
         }
 
-        public static void Info(Object sender, string info)
+        public static void Info(object sender, string info)
         {
             fixString(ref info);
             Console.WriteLine("INF|{0}|{1}", getTag(sender), info);
         }
 
-        public static void Warning(Object sender, string warning)
+        public static void Warning(object sender, string warning)
         {
             fixString(ref warning);
             Console.WriteLine("WRN|{0}|{1}", getTag(sender), warning);
         }
 
-        public static void Exception(Object sender, string info, Exception ex)
+        public static void Exception(object sender, string info, Exception ex)
         {
             fixString(ref info);
             // Only the info text is truncated; the exception itself is printed in full.

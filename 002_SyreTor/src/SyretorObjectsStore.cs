@@ -10,16 +10,13 @@ using Tweet = System.Int64;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using DocumentResult = SyreTor.Protocol.Protocol02.DocumentResult;
 using SyreTor.Protocol.Protocol02;
 using BucketOptionList = System.Collections.Generic.Dictionary<string, string>;
 using SyreTor.Protocol;
 using System.Diagnostics;
-using DocumentList = System.Collections.Generic.List<SyreTor.Protocol.Protocol02.DocumentResult>;
 using DatabaseEntry = System.Collections.Generic.KeyValuePair<string, Newtonsoft.Json.Linq.JToken>;
 using WriteBatch = System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, Newtonsoft.Json.Linq.JToken>>;
 using System.IO;
-using SyreTor.Protocol.Helpers;
 
 namespace SyreTor
 {

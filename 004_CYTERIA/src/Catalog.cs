@@ -1,7 +1,6 @@
 using CYTERIA.Logging;
 using CYTERIA.NavigationSystem;
 using Newtonsoft.Json;
-using CYTERIA.Ev;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -221,6 +220,7 @@ namespace CYTERIA
                     }
                 }
             }
+            Log.Info(this, "catalog loaded: {0}, {1} labels", langCode, _catalog.Count);
         }
 
         /// <summary>

@@ -35,6 +35,13 @@ namespace CYTERIA
         Stream OpenFileFromBundlePath(string filePath);
 
         /// <summary>
+        /// Seekable copies of a bundled file: by path, or by its drawable resource id.
+        /// </summary>
+        Stream OpenBundleFile(string filePath);
+
+        System.Threading.Tasks.Task<Stream> OpenBundleFileAsync(int resID);
+
+        /// <summary>
         /// The file mode defaults to Open, so a path that does not exist fails unless the caller
         /// passes a creating mode.
         /// </summary>

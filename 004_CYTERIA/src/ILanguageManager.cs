@@ -1,4 +1,3 @@
-using CYTERIA.Ev;
 
 namespace CYTERIA
 {

@@ -14,6 +14,12 @@ namespace CYTERIA
 
         Stream GetCachedData(string url, string defaultFromBundle = null);
 
+        /// <summary>
+        /// The content of the url as a seekable stream: the cached copy when usecached and one
+        /// exists, else downloaded; throws when it cannot be had.
+        /// </summary>
+        Task<Stream> GetAsync(string url, bool usecached = false);
+
         string GetCacheRelativeFilePath(string url);
 
         bool IsFileCached(string url);

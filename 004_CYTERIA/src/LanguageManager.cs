@@ -1,7 +1,6 @@
 using CYTERIA.Logging;
 using System;
 using System.Linq;
-using CYTERIA.Ev;
 
 namespace CYTERIA
 {

@@ -49,9 +49,8 @@ namespace CYTERIA
             {
                 if (plugin.Item2.RegisterAllInterfaces)
                 {
-                    // Only this path passes asSingleton, so a plugin registered under one explicit
-                    // interface uses the container's default lifetime.
-                    container.Register(plugin.Item1, asSingleton: true);
+                    // Registered as a singleton under every interface it implements.
+                    container.Register(plugin.Item1, registerAllInterfaces: true);
                 }
                 else
                 {

@@ -5,12 +5,9 @@ using CYTERIA;
 using CYTERIA.Logging;
 using System.Linq;
 using Android.Content.PM;
-using Android.Provider;
-using Android.Database;
 using Android.Net;
 using System.IO;
 using Android.App;
-using Java.Security.Cert;
 using Android.Content.Res;
 
 namespace CaldaVio.AL
@@ -144,6 +141,7 @@ namespace CaldaVio.AL
         {
             PrepareCache();
             checkPrecached();
+            Log.Info(this, "integrity checked: assets in {0}", fssvc.GetCachePath());
         }
     }
 }

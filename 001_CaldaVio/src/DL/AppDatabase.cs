@@ -37,7 +37,7 @@ namespace CaldaVio.DL
 				if (File.Exists (_objectMD5))
 					File.Copy (_objectMD5, _objectsPathBackMD5);
 			}
-			db = new SyretorObjectsStore<Protocol02> (Path.Combine (svc.GetCachePath (), "objects"), "https://objects.example/BFSGW/buckets.ashx");
+			db = new SyretorObjectsStore<Protocol02> (Path.Combine (svc.GetCachePath (), "objects"), new Newtonsoft.Json.Linq.JObject { { "protocolUrl", "https://objects.example/BFSGW/buckets.ashx" } });
 
 			db.RegisterObjectType<Offerte_Canali> (@"^V_OFFERTE_CANALI:\d+$", "adriacost");
 			db.RegisterObjectType<Offerte> (@"^V_OFFERTE:\d+$", "adriacost");

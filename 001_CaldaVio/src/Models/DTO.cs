@@ -2,9 +2,8 @@ using System;
 using SQLite;
 using CaldaVio.ViewModels;
 using System.Globalization;
-using Android.Locations;
 using CYTERIA.Logging;
-using CYTERIA.Catalog;
+using CYTERIA;
 
 namespace CaldaVio.Models
 {

@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using CYTERIA.Collections;
 using CYTERIA.NavigationSystem;
 using CYTERIA.Logging;
 

@@ -6,14 +6,10 @@ using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.Views;
-using Android.Views.Animations;
 using Android.Widget;
 using CYTERIA.NavigationSystem;
-using CYTERIA.Essentials.PCL;
 using CYTERIA.Logging;
 using Java.Lang;
-using CaldaVio.UI;
-using CaldaVio.Setup;
 
 using Android.Runtime;
 

@@ -3,7 +3,7 @@ using System;
 
 namespace System
 {
-	public static class SystemExtensions
+	public static partial class SystemExtensions
 	{
 		public static void PreserveEventHandler<TSource, TEvengArgs> (Action<TSource, EventHandler<TEvengArgs>> hookevent)
 		{

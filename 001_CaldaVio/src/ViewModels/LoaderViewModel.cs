@@ -1,7 +1,6 @@
 using System;
 
 using CYTERIA.NavigationSystem;
-using CYTERIA.BL;
 using CaldaVio.DL;
 using System.Threading.Tasks;
 using CYTERIA.Rx;

@@ -7,8 +7,8 @@ namespace SyreTor.Protocol
 {
     public class ClientMessage
     {
-        private Dictionary<String, Object> _dict = null;
-        public Dictionary<String, Object> Dictionary
+        private Dictionary<String, object> _dict = null;
+        public Dictionary<String, object> Dictionary
         {
             get
             {
@@ -16,7 +16,7 @@ namespace SyreTor.Protocol
                 // nothing has been added.
                 if (_dict == null)
                 {
-                    _dict = new Dictionary<String, Object>();
+                    _dict = new Dictionary<String, object>();
                 }
 
                 return _dict;

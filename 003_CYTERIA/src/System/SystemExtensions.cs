@@ -42,7 +42,7 @@ namespace System
     { }
 
 
-    public static class SystemExtensions
+    public static partial class SystemExtensions
     {
         /// <summary>
         /// Finds a public instance method by exact parameter types, so overloads are told apart by

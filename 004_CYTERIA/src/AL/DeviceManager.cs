@@ -1,15 +1,10 @@
 using System.Text;
 using Android.Net;
 using Android.Content;
-using Android.Telephony;
 using Android.OS;
 using Java.Lang;
 using Android.Views;
-using Android.Provider;
-using Android.Hardware;
 using Android.App;
-using Android.Locations;
-using Android.Media;
 using Android.Preferences;
 
 namespace CYTERIA.AL

@@ -153,6 +153,24 @@ namespace CYTERIA.AL
             return this.Assets.Open(filePath.TrimStart(new[] { '/' }));
         }
 
+        public Stream OpenBundleFile(string filePath)
+        {
+            var copy = new MemoryStream();
+            using (var stream = OpenFileFromBundlePath(filePath))
+                stream.CopyTo(copy);
+            copy.Position = 0;
+            return copy;
+        }
+
+        public async System.Threading.Tasks.Task<Stream> OpenBundleFileAsync(int resID)
+        {
+            var copy = new MemoryStream();
+            using (var stream = Android.App.Application.Context.Resources.OpenRawResource(resID))
+                await stream.CopyToAsync(copy);
+            copy.Position = 0;
+            return copy;
+        }
+
         public FileSystemService()
         {
             UserDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);

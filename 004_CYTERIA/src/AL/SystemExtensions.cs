@@ -3,7 +3,6 @@ using Android.OS;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.App;
-using CYTERIA.Ev;
 using Android.Runtime;
 
 namespace CYTERIA.AL

@@ -1,12 +1,12 @@
 using System;
 using System.Diagnostics;
 
-namespace Components.Logging
+namespace CYTERIA.Logging
 {
     /// <summary>
     /// Logging
     /// </summary>
-    static class Log
+    public static class Log
     {
         /// <summary>
         /// Each line reads "LEVEL|context|message"; a null context leaves its field empty.

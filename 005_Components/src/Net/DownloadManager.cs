@@ -6,7 +6,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using Components.Logging;
+using CYTERIA.Logging;
 using Components.Utilities;
 using System.Runtime.CompilerServices;
 using System.Linq;

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Components.Logging;
+using CYTERIA.Logging;
 
 namespace Components.Net
 {

@@ -1,5 +1,5 @@
 using System.Net;
-using Components.Logging;
+using CYTERIA.Logging;
 
 namespace Components.Net
 {

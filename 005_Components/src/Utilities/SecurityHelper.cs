@@ -5,7 +5,7 @@ namespace Components.Utilities
 {
     public static class SecurityHelper
     {
-        public static string MD5String(string stringtoconvert)
+        public static string MD5String(this string stringtoconvert)
         {
             return md5(stringtoconvert);
         }

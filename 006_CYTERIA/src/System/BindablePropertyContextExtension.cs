@@ -1,4 +1,3 @@
-using Android.Service.Notification;
 using CYTERIA.Rx;
 using System;
 using System.Linq.Expressions;

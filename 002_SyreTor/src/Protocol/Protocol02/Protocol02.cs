@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SQLite;
 using System.Threading;
-using SyreTor.Protocol.Client;
 
 
 
@@ -339,9 +338,9 @@ namespace SyreTor.Protocol.Protocol02
 											DBRevision = 0,
 											DBRevisionHash = ""
 									});
-									var taskPull = this.RequestWaitAndContinueWith(request,taskPullWorker);
-									taskPull.Wait();
-									result = taskPull.Result;
+									var taskRepull = this.RequestWaitAndContinueWith(request,taskPullWorker);
+									taskRepull.Wait();
+									result = taskRepull.Result;
 
 								}
 							} 

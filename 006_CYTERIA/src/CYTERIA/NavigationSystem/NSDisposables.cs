@@ -10,7 +10,7 @@ namespace CYTERIA.NavigationSystem
 	/// Owns the registered disposables; disposing it disposes each one once, since the set drops
 	/// duplicate registrations.
 	/// </summary>
-	public class NSDisposables : NSDisposable, IEnumerable<IDisposable>
+	public class NSDisposables : Components.Utilities.Disposable, IEnumerable<IDisposable>
 	{
 		
 		#region IEnumerable

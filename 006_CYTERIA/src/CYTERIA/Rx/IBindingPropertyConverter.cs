@@ -4,6 +4,13 @@ using System.Reflection;
 
 namespace CYTERIA.Rx
 {
+    /// <summary>
+    /// A converter between a bindable property and the property it is bound to.
+    /// </summary>
+    public interface IBindingPropertyConverter
+    {
+    }
+
     public static class BindingConverters
     {
         /// <summary>

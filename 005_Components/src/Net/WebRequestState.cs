@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using System.Net;
+
+namespace Components.Net
+{
+    /// <summary>
+    /// The state of one download: its request and response, the read buffer, the counters and the
+    /// callbacks of the item it belongs to.
+    /// </summary>
+    public abstract class WebRequestState
+    {
+        public byte[] bufferRead;
+        public long bytesRead;
+        public long totalBytes;
+        public DateTime transferStart;
+        public Stream streamResponse;
+        public Stream outStream;
+        public Uri fileURI;
+        public string FTPMethod;
+
+        public ProgressDelegate progCB;
+        public ResponseInfoDelegate respInfoCB;
+        public DoneDelegate doneCB;
+        public FailedDelegate failedCB;
+        public OpenOutputStream openOutputStreamCB;
+
+        protected WebRequestState(int buffSize)
+        {
+            bufferRead = new byte[buffSize];
+        }
+
+        public abstract WebRequest request { get; set; }
+
+        public abstract WebResponse response { get; set; }
+
+        /// <summary>
+        /// The response's Last-Modified header, null before a response.
+        /// </summary>
+        public string LastModifiedResponseHeader
+        {
+            get { return response == null ? null : response.Headers[HttpResponseHeader.LastModified]; }
+        }
+
+        public bool Aborted { get; private set; }
+
+        public void Abort()
+        {
+            Aborted = true;
+            if (request != null)
+                request.Abort();
+        }
+    }
+}

@@ -1,0 +1,168 @@
+// Stand-in for the phone: installs and launches the app in this process, shows its screen as text
+// and takes touches, keys and typed text.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Android.App;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+
+namespace Device
+{
+	public class Phone
+	{
+		static bool s_logging;
+
+		/// <summary>Installs the app into the data folder (a new folder is a fresh install), writes the settings, launches it.</summary>
+		public void Start (string dataDir, IDictionary<string, string> settings = null, Assembly app = null)
+		{
+			if (!s_logging) {
+				s_logging = true;
+				// On the phone Debug output goes to the log and Debug.Fail does not end the process.
+				Trace.Listeners.Clear ();
+				Trace.Listeners.Add (new TextWriterTraceListener (Console.Error));
+				Trace.AutoFlush = true;
+			}
+			app = app ?? typeof(CaldaVio.AppDelegate).Assembly;
+			AppProcess.Install (app, dataDir);
+			if (settings != null && settings.Count > 0) {
+				var editor = new Android.Content.ContextWrapper ().GetSharedPreferences (AppProcess.PackageName + "_preferences", Android.Content.FileCreationMode.Private).Edit ();
+				foreach (var kv in settings)
+					editor.PutString (kv.Key, kv.Value);
+				editor.Commit ();
+			}
+			AppProcess.Launch ();
+			WaitIdle ();
+		}
+
+		/// <summary>Waits until the UI thread has been idle a moment and no background work ended meanwhile.</summary>
+		public void WaitIdle (int idleMillis = 400, int maxMillis = 15000)
+		{
+			var sw = Stopwatch.StartNew ();
+			long completed = -1;
+			var since = Stopwatch.StartNew ();
+			while (sw.ElapsedMilliseconds < maxMillis) {
+				if (ThreadPool.CompletedWorkItemCount != completed || ThreadPool.PendingWorkItemCount > 0) {
+					completed = ThreadPool.CompletedWorkItemCount;
+					since.Restart ();
+				}
+				if (since.ElapsedMilliseconds >= idleMillis && Looper.MainLooper.IsIdle (idleMillis))
+					return;
+				Thread.Sleep (20);
+			}
+		}
+
+		/// <summary>Waits until the screen shows the text; returns the screen.</summary>
+		public string WaitFor (string text, int maxMillis = 20000)
+		{
+			var sw = Stopwatch.StartNew ();
+			string screen;
+			while (!(screen = ui (Screen)).Contains (text) && sw.ElapsedMilliseconds < maxMillis)
+				Thread.Sleep (50);
+			return screen;
+		}
+
+		static T ui<T> (Func<T> f) => Looper.MainLooper.Invoke (f);
+
+		static View find (string idName)
+		{
+			var id = AppResources.Id ("id", idName);
+			var view = id == 0 ? null : AppProcess.Top?.FindViewById (id);
+			return view ?? throw new ArgumentException ("no view with id " + idName + " on the screen");
+		}
+
+		/// <summary>Runs one command line; returns what it prints.</summary>
+		public string Run (string line)
+		{
+			var parts = line.Trim ().Split (' ', 3, StringSplitOptions.RemoveEmptyEntries);
+			if (parts.Length == 0)
+				return "";
+			string result = "";
+			switch (parts [0]) {
+			case "screen":
+				result = ui (Screen);
+				break;
+			case "tap":
+				ui (() => {
+					var v = find (parts [1]);
+					if (parts.Length > 2 && v is AdapterView list)
+						list.PerformItemClick (int.Parse (parts [2]));
+					else
+						v.PerformClick ();
+					return 0;
+				});
+				break;
+			case "type":
+				ui (() => ((TextView)find (parts [1])).Text = parts.Length > 2 ? parts [2] : "");
+				break;
+			case "dialog":
+				ui (() => {
+					AlertDialog.Open.Last ().Press (int.Parse (parts [1]));
+					return 0;
+				});
+				break;
+			case "back":
+				AppProcess.Back ();
+				break;
+			case "pause":
+				AppProcess.Pause ();
+				break;
+			case "resume":
+				AppProcess.Resume ();
+				break;
+			case "wait":
+				Thread.Sleep (int.Parse (parts [1]));
+				break;
+			default:
+				return "unknown command: " + parts [0];
+			}
+			WaitIdle ();
+			return result;
+		}
+
+		/// <summary>The top screen: its open dialog, or its views as a tree, each as  id Type "text".</summary>
+		public static string Screen ()
+		{
+			var sb = new StringBuilder ();
+			var top = AppProcess.Top;
+			sb.AppendLine ("activity " + (top == null ? "-" : top.GetType ().FullName));
+			var dialog = AlertDialog.Open.LastOrDefault ();
+			if (dialog != null) {
+				sb.AppendLine ("dialog \"" + dialog.Title + "\" \"" + dialog.Message + "\"");
+				for (int i = 0; i < dialog.Choices.Count; i++)
+					sb.AppendLine ("  [" + i + "] \"" + dialog.Choices [i].text + "\"");
+			}
+			if (top?.ContentView != null)
+				dump (sb, top.ContentView, 0);
+			return sb.ToString ();
+		}
+
+		static void dump (StringBuilder sb, View v, int depth)
+		{
+			if (v.Visibility != ViewStates.Visible)
+				return;
+			var indent = new string (' ', depth * 2);
+			sb.Append (indent).Append (AppResources.Name ("id", v.Id) ?? "-").Append (' ').Append (v.GetType ().Name);
+			if (v is TextView tv && tv.Text != "")
+				sb.Append (" \"").Append (tv.Text).Append ('"');
+			if (v is ImageView iv && iv.Drawable?.Name != null)
+				sb.Append (" image:").Append (iv.Drawable.Name);
+			sb.AppendLine ();
+			if (v is AdapterView list) {
+				var rows = list.Rows;
+				for (int i = 0; i < rows.Count; i++) {
+					sb.Append (indent).Append ("  row ").Append (i).AppendLine ();
+					dump (sb, rows [i], depth + 2);
+				}
+			} else if (v is ViewGroup g)
+				for (int i = 0; i < g.ChildCount; i++)
+					dump (sb, g.GetChildAt (i), depth + 1);
+		}
+	}
+}
