@@ -16,7 +16,7 @@ namespace CaldaVio.DL
 	[Plugin]
 	public class AppDatabase:ISyncableDatabase
 	{
-		public AppDatabase (IFileSystemService svc, IDeviceNetworkStatus dev)
+		public AppDatabase (IFileSystemService svc, IDeviceNetworkStatus dev, IAppSettings settings)
 		{
 			devStatus=dev;
 			this._objectsPath=Path.Combine (svc.GetCachePath (), "objects", "objects.store");
@@ -37,7 +37,9 @@ namespace CaldaVio.DL
 				if (File.Exists (_objectMD5))
 					File.Copy (_objectMD5, _objectsPathBackMD5);
 			}
-			db = new SyretorObjectsStore<Protocol02> (Path.Combine (svc.GetCachePath (), "objects"), new Newtonsoft.Json.Linq.JObject { { "protocolUrl", "https://objects.example/BFSGW/buckets.ashx" } });
+			// The sync server's address comes from the settings, the built-in one by default.
+			var url = settings.ReadSetting ("SyretorUrl");
+			db = new SyretorObjectsStore<Protocol02> (Path.Combine (svc.GetCachePath (), "objects"), new Newtonsoft.Json.Linq.JObject { { "protocolUrl", string.IsNullOrEmpty (url) ? "https://objects.example/BFSGW/buckets.ashx" : url } });
 
 			db.RegisterObjectType<Offerte_Canali> (@"^V_OFFERTE_CANALI:\d+$", "adriacost");
 			db.RegisterObjectType<Offerte> (@"^V_OFFERTE:\d+$", "adriacost");
@@ -110,11 +112,14 @@ namespace CaldaVio.DL
 
 				lock(syncroot){
 					// Restores the live store from the backup before updating, so the update
-					// starts from the backup's contents.
+					// starts from the backup's contents; the store's read connection is reopened
+					// on the new file, so the poll reads the revision that file holds.
 					if (File.Exists (_objectsPathBack)) {
+						db.Close ();
 						if (File.Exists (_objectsPath))
 							File.Delete (_objectsPath);
 						File.Copy (_objectsPathBack, _objectsPath);
+						db.Open ();
 					}
 				}
 				var updated=await db.UpdateBucket("adriacost");

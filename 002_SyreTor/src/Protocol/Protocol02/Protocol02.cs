@@ -709,9 +709,9 @@ namespace SyreTor.Protocol.Protocol02
 						result.LastModified = sm.LastModified;
 					}
 				}	
-				// A body that deserializes to null becomes a "noreply" Reply, so only a missing
+				// A body that deserializes to null becomes a "noresponse" Reply, so only a missing
 				// server message produces a null result.
-				result = result ?? new Reply{Response = "noreply"};
+				result = result ?? new Reply{Response = REPLY_NORESPONSE};
 			}
 			return result;
 		}
