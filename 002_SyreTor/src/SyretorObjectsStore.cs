@@ -93,7 +93,7 @@ namespace SyreTor
 
 		internal SQLiteConnection GetWriteConnection()
 		{
-			return new SQLiteConnection (this._databaseLocation); 
+			return new SQLiteConnection (this._databaseLocation, false);
 		}
 
 		/// <summary>
@@ -190,7 +190,7 @@ namespace SyreTor
 			if (this._roConnection == null) {
 				// A second call does nothing, so Protocol.Connection.Connect runs only once per
 				// open. Writes always use separate connections from Exec.
-				this._roConnection = new SQLiteConnection (this._databaseLocation, SQLiteOpenFlags.ReadOnly);
+				this._roConnection = new SQLiteConnection (this._databaseLocation, SQLiteOpenFlags.ReadOnly, false);
 				Protocol.Connection.Connect ();
 			}
 		}

@@ -52,7 +52,8 @@ namespace Device
 					completed = ThreadPool.CompletedWorkItemCount;
 					since.Restart ();
 				}
-				if (since.ElapsedMilliseconds >= idleMillis && Looper.MainLooper.IsIdle (idleMillis))
+				// Background timers may keep the pool busy: after a few seconds only the UI thread counts.
+				if ((since.ElapsedMilliseconds >= idleMillis || sw.ElapsedMilliseconds > 3000) && Looper.MainLooper.IsIdle (idleMillis))
 					return;
 				Thread.Sleep (20);
 			}

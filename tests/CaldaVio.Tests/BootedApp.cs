@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Device;
+using Microsoft.AspNetCore.Builder;
 using Xunit;
 
 namespace CaldaVio.Tests
@@ -13,8 +16,28 @@ namespace CaldaVio.Tests
 		static BootedApp s_app;
 
 		public Phone Phone { get; } = new Phone ();
-		public string DataDir { get; } = Path.Combine (Path.GetTempPath (), "caldavio-tests-" + Guid.NewGuid ().ToString ("N"));
+		public string DataDir { get; } = NewDir ();
+		/// <summary>The replacement server's content, a copy that tests may edit.</summary>
+		public string ContentDir { get; } = NewDir ();
+		public string ServerUrl { get; private set; }
 		readonly StringBuilder _log = new StringBuilder ();
+
+		public static string NewDir ()
+		{
+			var d = Path.Combine (Path.GetTempPath (), "caldavio-tests-" + Guid.NewGuid ().ToString ("N"));
+			Directory.CreateDirectory (d);
+			return d;
+		}
+
+		/// <summary>A replacement server on a free loopback port serving a copy of the content; returns its address.</summary>
+		public static string StartServer (string contentDir, params string[] args)
+		{
+			foreach (var f in Directory.GetFiles (Path.Combine (AppContext.BaseDirectory, "content")))
+				File.Copy (f, Path.Combine (contentDir, Path.GetFileName (f)), true);
+			var server = Server.Program.Build (new[] { "--urls", "http://127.0.0.1:0", "--content", contentDir }.Concat (args).ToArray ());
+			server.StartAsync ().Wait ();
+			return server.Urls.First ();
+		}
 
 		public static BootedApp Get ()
 		{
@@ -22,7 +45,8 @@ namespace CaldaVio.Tests
 				if (s_app == null) {
 					s_app = new BootedApp ();
 					Console.SetError (new Tee (Console.Error, s_app._log));
-					s_app.Phone.Start (s_app.DataDir);
+					s_app.ServerUrl = StartServer (s_app.ContentDir);
+					s_app.Phone.Start (s_app.DataDir, new Dictionary<string, string> { { "SyretorUrl", s_app.ServerUrl + "/BFSGW/buckets.ashx" } });
 				}
 				return s_app;
 			}

@@ -1,0 +1,47 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using CaldaVio.DL;
+using CaldaVio.Models;
+using CYTERIA.NavigationSystem;
+using Xunit;
+
+namespace CaldaVio.Tests
+{
+	[Collection ("app")]
+	public class SyncTests
+	{
+		static void waitUntil (Func<bool> condition, int maxMillis = 20000)
+		{
+			var sw = Stopwatch.StartNew ();
+			while (!condition () && sw.ElapsedMilliseconds < maxMillis)
+				Thread.Sleep (100);
+			Assert.True (condition ());
+		}
+
+		static string[] titles ()
+		{
+			try {
+				using (var c = Container.Default.Resolve<AppDatabase> ().GetObjectsConnection ())
+					return c.Table<Offerte> ().ToList ().Select (o => o.language + ":" + o.offerta_titolo).ToArray ();
+			} catch (Exception) {
+				return new string[0];
+			}
+		}
+
+		[Fact]
+		public void AppHoldsTheServersContentAndFollowsItsEdits ()
+		{
+			var app = BootedApp.Get ();
+			waitUntil (() => titles ().Contains ("it:Settimana al mare") && titles ().Contains ("en:Weekend by the sea"));
+			var file = Path.Combine (app.ContentDir, "adriacost.json");
+			File.WriteAllText (file, File.ReadAllText (file).Replace ("Spa e relax", "Spa e relax in inverno"));
+			app.Phone.Run ("pause");
+			app.Phone.Run ("resume");
+			waitUntil (() => titles ().Contains ("it:Spa e relax in inverno"));
+			Assert.Equal (6, titles ().Length);
+		}
+	}
+}
