@@ -11,7 +11,7 @@ using System.IO;
 
 namespace CaldaVio.DL
 {
-	[Plugin(typeof(Public.Essentials.IDataFactory))]
+	[Plugin]
 	public class DataFactory
 	{
 		public DataFactory (AppDatabase db, ILanguageManager lang,

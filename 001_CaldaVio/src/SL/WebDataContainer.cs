@@ -26,7 +26,7 @@ namespace CaldaVio.SL {
 			if (!downloadOncePerSession || !_downloadedInSession.Contains(url)) {
 				// Offline or failed downloads fall through to any earlier cached copy, then to the
 				// bundled file, then null.
-				if (devNetStatus.GetNetworkStatus() != Reachability.None && await DowloadAsync(url, true)) {
+				if (devNetStatus.GetNetworkStatus() != Reachability.NotReachable && await DowloadAsync(url, true)) {
 					_downloadedInSession.Add(url);
 				}
 			}
@@ -35,6 +35,20 @@ namespace CaldaVio.SL {
 			if (!string.IsNullOrEmpty(defaultBundlePath))
 				return fsService.OpenFileFromBundlePath(defaultBundlePath);
 			return null;
+		}
+
+		/// <summary>
+		/// A seekable copy of the url's content: the cached one when usecached and present, else
+		/// downloaded again; a failed download throws.
+		/// </summary>
+		public async Task<Stream> GetAsync(string url, bool usecached = false) {
+			if (!await DowloadAsync(url, !usecached))
+				throw new IOException("download failed: " + url);
+			var copy = new MemoryStream();
+			using (var file = File.OpenRead(GetFilePath(url)))
+				await file.CopyToAsync(copy);
+			copy.Position = 0;
+			return copy;
 		}
 
 		public Stream GetCachedData(string url, string defaultFromBundle = null) {

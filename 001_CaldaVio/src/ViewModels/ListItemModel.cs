@@ -1,7 +1,6 @@
 using System;
 
 using CYTERIA.NavigationSystem;
-using CYTERIA.BL;
 using System.Globalization;
 using Newtonsoft.Json.Linq;
 
