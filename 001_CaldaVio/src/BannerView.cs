@@ -75,9 +75,15 @@ namespace CaldaVio
 				var d = await GetDrawableByURL (b.Url);
 				BannerLink bannerlink = isSimple ? new BannerSimple ()  : new ImageLink () ;
 				bannerlink.BannerImage = d;
-				bannerlink.Link = b.Link;
+				bannerlink.URL = b.Link;
 				_images.Add (bannerlink);
 			}
+			// The pages show the loaded images; the timer below turns them.
+			_imageAdapter = new ImageAdapter ();
+			_images.ForEach (bl => _imageAdapter.AddImage (bl.BannerImage, bl.URL));
+			_mv = new MultipageView (_ctx) { Source = _imageAdapter };
+			AddView (_mv);
+			_mv.Bind ();
 			timerBanner = new Timer (5000);
 			timerBanner.Elapsed += new ElapsedEventHandler (OnBannerTimerElapsed);
 			timerBanner.Start ();

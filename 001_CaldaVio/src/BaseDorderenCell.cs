@@ -16,6 +16,7 @@ using CYTERIA;
 using Components.Net;
 using CaldaVio.ViewModels;
 using CYTERIA.Logging;
+using Log = CYTERIA.Logging.Log;
 
 namespace CaldaVio
 {
@@ -29,7 +30,7 @@ namespace CaldaVio
 
 		}
 
-		DownloadManager DM { get { return s_dm ?? (s_dm = NavigationSystem.Container.Default.Resolve<IWebDataContainer>() as DownloadManager); } }
+		DownloadManager DM { get { return s_dm ?? (s_dm = CYTERIA.NavigationSystem.Container.Default.Resolve<IWebDataContainer>() as DownloadManager); } }
 
 		/// <summary>
 		/// Clears the old image first so a recycled cell never shows the previous item's picture
@@ -44,7 +45,7 @@ namespace CaldaVio
 				// it, which is how stale loads are detected.
 				_modelReference = new WeakReference<ListItemModel>(model);
 
-				var drawable = await ImageLoader.LoadImageFromCacheOrUrlOrBundleAsync(sURL, 2130837728, fadeIn: 100);
+				var drawable = await ImageLoader.LoadImageFromCacheOrUrlOrBundleAsync(sURL, 2130837728);
 				if(drawable!=null)
 				{
 					ListItemModel vmReference = null;

@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using Android.Util;
 using Android.Graphics;
 using Android.Content.Res;
-using Android.Renderscripts;
 
 namespace CaldaVio
 {

@@ -3,7 +3,6 @@ using System;
 using Android.Content.Res;
 using Android.Graphics;
 using Android.Net;
-using Android.Text.Style;
 using Android.Text;
 using Android.Util;
 using Android.Views;
@@ -12,7 +11,6 @@ using CYTERIA;
 using CYTERIA.DownloadManager;
 using CYTERIA.NavigationSystem;
 using Android.Graphics.Drawables;
-using FunctionTimer;
 using CaldaVio.ViewModels;
 
 namespace CaldaVio

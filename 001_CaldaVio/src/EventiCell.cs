@@ -11,7 +11,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using CYTERIA.NavigationSystem;
-using CYTERIA.Essentials.PCL;
 using Android.Runtime;
 using Components.Net;
 

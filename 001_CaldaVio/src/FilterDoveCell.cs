@@ -9,7 +9,6 @@ using System.Collections;
 using CYTERIA;
 using Android.Graphics.Drawables;
 using Android.Graphics;
-using CaldaVio.Services;
 using CaldaVio.ViewModels;
 
 namespace CaldaVio

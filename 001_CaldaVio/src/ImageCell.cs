@@ -122,4 +122,18 @@ namespace CaldaVio
         public Android.Graphics.Drawables.Drawable BannerImage { get; set; }
         public string URL { get; set; }
     }
+
+    /// <summary>
+    /// A banner shown on its own.
+    /// </summary>
+    public class BannerSimple : BannerLink
+    {
+    }
+
+    /// <summary>
+    /// A banner of a horizontal strip.
+    /// </summary>
+    public class ImageLink : BannerLink
+    {
+    }
 }

@@ -997,6 +997,30 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			// aapt resource value: 0x7f0a0024
 			public const int text_size9 = 2131361828;
 			
+			// aapt resource value: 0x7f0a0052
+			public const int Dim15 = 2131361874;
+			
+			// aapt resource value: 0x7f0a0053
+			public const int Dim16 = 2131361875;
+			
+			// aapt resource value: 0x7f0a0054
+			public const int ListCellAccessorySize = 2131361876;
+			
+			// aapt resource value: 0x7f0a0055
+			public const int ListCellTextSize = 2131361877;
+			
+			// aapt resource value: 0x7f0a0056
+			public const int font_big_24 = 2131361878;
+			
+			// aapt resource value: 0x7f0a0057
+			public const int font_minimum_14 = 2131361879;
+			
+			// aapt resource value: 0x7f0a0058
+			public const int font_verysmall_18 = 2131361880;
+			
+			// aapt resource value: 0x7f0a0059
+			public const int txtMenuSize = 2131361881;
+			
 			static Dimension()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -1916,6 +1940,60 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			// aapt resource value: 0x7f02012c
 			public const int v9 = 2130837804;
 			
+			// aapt resource value: 0x7f02012e
+			public const int FilterDovePressedState = 2130837806;
+			
+			// aapt resource value: 0x7f02012f
+			public const int checkbox_giallo_small = 2130837807;
+			
+			// aapt resource value: 0x7f020130
+			public const int checkbox_giallo_small_unchecked = 2130837808;
+			
+			// aapt resource value: 0x7f020131
+			public const int checkbox_rosso_small = 2130837809;
+			
+			// aapt resource value: 0x7f020132
+			public const int checkbox_rosso_small_unchecked = 2130837810;
+			
+			// aapt resource value: 0x7f020133
+			public const int defaultEventi = 2130837811;
+			
+			// aapt resource value: 0x7f020134
+			public const int default_small_banner_330x109 = 2130837812;
+			
+			// aapt resource value: 0x7f020135
+			public const int dropdown_activ_cell = 2130837813;
+			
+			// aapt resource value: 0x7f020136
+			public const int placeholder = 2130837814;
+			
+			// aapt resource value: 0x7f020137
+			public const int topbar_icon_home = 2130837815;
+			
+			// aapt resource value: 0x7f020138
+			public const int btnvacanze = 2130837816;
+			
+			// aapt resource value: 0x7f020139
+			public const int btnofferte = 2130837817;
+			
+			// aapt resource value: 0x7f02013a
+			public const int btneventi = 2130837818;
+			
+			// aapt resource value: 0x7f02013b
+			public const int btncitta = 2130837819;
+			
+			// aapt resource value: 0x7f02013c
+			public const int btninfo = 2130837820;
+			
+			// aapt resource value: 0x7f02013d
+			public const int btntest = 2130837821;
+			
+			// aapt resource value: 0x7f02013e
+			public const int btnpreferiti = 2130837822;
+			
+			// aapt resource value: 0x7f02013f
+			public const int btncerca = 2130837823;
+			
 			static Drawable()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -2793,6 +2871,141 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			// aapt resource value: 0x7f07011f
 			public const int LoaderContentHost = 2131165471;
 			
+			// aapt resource value: 0x7f070120
+			public const int BottomBarButton_txtBottomBarButton = 2131165472;
+			
+			// aapt resource value: 0x7f070121
+			public const int BottomBarLayout = 2131165473;
+			
+			// aapt resource value: 0x7f070122
+			public const int CittaItem_imgCitta = 2131165474;
+			
+			// aapt resource value: 0x7f070123
+			public const int CittaItem_txtNome = 2131165475;
+			
+			// aapt resource value: 0x7f070124
+			public const int FilterDoveCell_Frame = 2131165476;
+			
+			// aapt resource value: 0x7f070125
+			public const int FilterDoveCell_Immagine = 2131165477;
+			
+			// aapt resource value: 0x7f070126
+			public const int FilterDoveCell_Titolo = 2131165478;
+			
+			// aapt resource value: 0x7f070127
+			public const int InfoCellImageview = 2131165479;
+			
+			// aapt resource value: 0x7f070128
+			public const int InfoCellLocation = 2131165480;
+			
+			// aapt resource value: 0x7f070129
+			public const int InfoCellSottotitolo = 2131165481;
+			
+			// aapt resource value: 0x7f07012a
+			public const int InfoCellTitolo = 2131165482;
+			
+			// aapt resource value: 0x7f07012b
+			public const int MenuButton_Immagine = 2131165483;
+			
+			// aapt resource value: 0x7f07012c
+			public const int MenuButton_Titolo = 2131165484;
+			
+			// aapt resource value: 0x7f07012d
+			public const int ServiziCellTextSottotitolo = 2131165485;
+			
+			// aapt resource value: 0x7f07012e
+			public const int ServiziCellTextTitle = 2131165486;
+			
+			// aapt resource value: 0x7f07012f
+			public const int TestCanaliLayout_btnEventi = 2131165487;
+			
+			// aapt resource value: 0x7f070130
+			public const int TestCanaliLayout_btnIndietro = 2131165488;
+			
+			// aapt resource value: 0x7f070131
+			public const int TestCanaliLayout_btnOfferte = 2131165489;
+			
+			// aapt resource value: 0x7f070132
+			public const int TestCanaliLayout_tvTitolo = 2131165490;
+			
+			// aapt resource value: 0x7f070133
+			public const int TestDoveLayout_btnAvanti = 2131165491;
+			
+			// aapt resource value: 0x7f070134
+			public const int TestDoveLayout_btnIndietro = 2131165492;
+			
+			// aapt resource value: 0x7f070135
+			public const int TestDoveLayout_lvDove = 2131165493;
+			
+			// aapt resource value: 0x7f070136
+			public const int TestDoveLayout_tvTitolo = 2131165494;
+			
+			// aapt resource value: 0x7f070137
+			public const int TestMainLayout_btnNo = 2131165495;
+			
+			// aapt resource value: 0x7f070138
+			public const int TestMainLayout_btnSi = 2131165496;
+			
+			// aapt resource value: 0x7f070139
+			public const int TestMainLayout_tvCerca = 2131165497;
+			
+			// aapt resource value: 0x7f07013a
+			public const int background = 2131165498;
+			
+			// aapt resource value: 0x7f07013b
+			public const int bottomBarButtonImage = 2131165499;
+			
+			// aapt resource value: 0x7f07013c
+			public const int bottomBarHolder = 2131165500;
+			
+			// aapt resource value: 0x7f07013d
+			public const int bottomBarHs = 2131165501;
+			
+			// aapt resource value: 0x7f07013e
+			public const int btLanguage = 2131165502;
+			
+			// aapt resource value: 0x7f07013f
+			public const int footerList = 2131165503;
+			
+			// aapt resource value: 0x7f070140
+			public const int langCellImg = 2131165504;
+			
+			// aapt resource value: 0x7f070141
+			public const int langCellLayout = 2131165505;
+			
+			// aapt resource value: 0x7f070142
+			public const int langCellText = 2131165506;
+			
+			// aapt resource value: 0x7f070143
+			public const int layoutMenu = 2131165507;
+			
+			// aapt resource value: 0x7f070144
+			public const int layoutMenuContainer = 2131165508;
+			
+			// aapt resource value: 0x7f070145
+			public const int layoutNavBarContentHost = 2131165509;
+			
+			// aapt resource value: 0x7f070146
+			public const int lcil_imageView = 2131165510;
+			
+			// aapt resource value: 0x7f070147
+			public const int lcil_location = 2131165511;
+			
+			// aapt resource value: 0x7f070148
+			public const int lcil_sottotitolo = 2131165512;
+			
+			// aapt resource value: 0x7f070149
+			public const int lcil_titolo = 2131165513;
+			
+			// aapt resource value: 0x7f07014a
+			public const int progressBarNav1 = 2131165514;
+			
+			// aapt resource value: 0x7f07014b
+			public const int vacanze_picture = 2131165515;
+			
+			// aapt resource value: 0x7f07014c
+			public const int vacanze_titolo = 2131165516;
+			
 			static Id()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -3055,6 +3268,39 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			
 			// aapt resource value: 0x7f03004c
 			public const int LoaderLayout = 2130903116;
+			
+			// aapt resource value: 0x7f03004d
+			public const int CittaItem = 2130903117;
+			
+			// aapt resource value: 0x7f03004e
+			public const int FilterDoveCell = 2130903118;
+			
+			// aapt resource value: 0x7f03004f
+			public const int InfoCellLayout = 2130903119;
+			
+			// aapt resource value: 0x7f030050
+			public const int ListCellImageLayout = 2130903120;
+			
+			// aapt resource value: 0x7f030051
+			public const int MenuButton = 2130903121;
+			
+			// aapt resource value: 0x7f030052
+			public const int ServiziListCustomCellLayout = 2130903122;
+			
+			// aapt resource value: 0x7f030053
+			public const int TestCanaliLayout = 2130903123;
+			
+			// aapt resource value: 0x7f030054
+			public const int TestDoveLayout = 2130903124;
+			
+			// aapt resource value: 0x7f030055
+			public const int TestMainLayout = 2130903125;
+			
+			// aapt resource value: 0x7f030056
+			public const int VacanzeCellLayout = 2130903126;
+			
+			// aapt resource value: 0x7f030057
+			public const int layoutNavigationWrapper = 2130903127;
 			
 			static Layout()
 			{

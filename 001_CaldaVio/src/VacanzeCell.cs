@@ -13,7 +13,6 @@ using Android.Widget;
 using Android.Runtime;
 using Java.Lang;
 using CYTERIA.NavigationSystem;
-using CYTERIA.Essentials.PCL;
 using CYTERIA.Logging;
 using System.Runtime;
 using Components.Net;

@@ -94,8 +94,11 @@ namespace Android.App
 		public void SetContentView (View view) => _content = view;
 		public void SetContentView (int layoutResID) => _content = LayoutInflater.Inflate (layoutResID, null);
 
-		public View FindViewById (int id) => _content?.FindViewById (id);
-		public T FindViewById<T> (int id) where T : View => _content?.FindViewById<T> (id);
+		public virtual View FindViewById (int id) => _content?.FindViewById (id);
+		public T FindViewById<T> (int id) where T : View => (T)FindViewById (id);
+
+		public virtual void OnWindowFocusChanged (bool hasFocus) { }
+		public Context BaseContext => this;
 
 		public void RunOnUiThread (Action action)
 		{
@@ -113,7 +116,7 @@ namespace Android.App
 	}
 
 	/// <summary>The phone's side of the app: its process, its data folder and its activity stack.</summary>
-	public static class AppProcess
+	public static partial class AppProcess
 	{
 		public static string DataDir { get; private set; }
 		public static string PackageName { get; private set; } = "app";
@@ -184,6 +187,7 @@ namespace Android.App
 				}
 				activity.PerformStart ();
 				activity.PerformResume ();
+				activity.OnWindowFocusChanged (true);
 				below?.PerformStop ();
 				cleared.AsEnumerable ().Reverse ().ToList ().ForEach (destroy);
 			});

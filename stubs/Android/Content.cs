@@ -13,6 +13,9 @@ namespace Android.Content
 	{
 		public const string ConnectivityService = "connectivity";
 		public const string LayoutInflaterService = "layout_inflater";
+		public const string SensorService = "sensor";
+		public const string NotificationService = "notification";
+		public const string PowerService = "power";
 
 		public virtual Res.AssetManager Assets => Res.AssetManager.Instance;
 		public virtual Res.Resources Resources => Res.Resources.Instance;
@@ -26,16 +29,29 @@ namespace Android.Content
 			switch (name) {
 			case ConnectivityService: return new Net.ConnectivityManager ();
 			case LayoutInflaterService: return new Views.LayoutInflater (this);
+			case SensorService: return Hardware.SensorManager.Instance;
+			case NotificationService: return App.NotificationManager.Instance;
+			case PowerService: return new OS.PowerManager ();
 			}
 			return null;
 		}
 
 		public virtual void StartActivity (Intent intent) => App.AppProcess.StartActivity (this, intent);
+		public virtual ComponentName StartService (Intent intent)
+		{
+			App.AppProcess.StartService (intent);
+			return null;
+		}
+		public virtual void SendBroadcast (Intent intent) => App.AppProcess.SendBroadcast (intent);
+		public PM.PackageManager PackageManager => new PM.PackageManager ();
+		public string GetString (int resId) => Resources.GetString (resId);
 
 		public ISharedPreferences GetSharedPreferences (string name, FileCreationMode mode) => new SharedPreferences (name);
 	}
 
 	public enum FileCreationMode { Private = 0 }
+
+	public class ComponentName : Java.Lang.Object { }
 
 	public class ContextWrapper : Context { }
 
@@ -61,6 +77,9 @@ namespace Android.Content
 		public Intent (Context context, Type type) { Component = type; }
 
 		public Type Component { get; set; }
+		public string Package { get; set; }
+		public Intent SetPackage (string packageName) { Package = packageName; return this; }
+		public Intent SetClass (Context context, Type type) { Component = type; return this; }
 		public string Action { get; set; }
 		public Net.Uri Data { get; set; }
 		public string Type { get; set; }
@@ -75,6 +94,7 @@ namespace Android.Content
 		public Intent PutExtra (string name, string[] value) { Extras.Put (name, value); return this; }
 		public Intent PutExtra (string name, int value) { Extras.Put (name, value); return this; }
 		public Intent PutExtra (string name, bool value) { Extras.Put (name, value); return this; }
+		public Intent PutExtra (string name, Java.Lang.Object value) { Extras.Put (name, value); return this; }
 		public Intent PutExtras (OS.Bundle extras) { foreach (var k in extras.KeySet ().ToList ()) Extras.Put (k, extras.Get (k)); return this; }
 		public bool HasExtra (string name) => Extras.ContainsKey (name);
 		public string GetStringExtra (string name) => Extras.Get (name) as string;

@@ -26,6 +26,7 @@ namespace Android.Graphics
 	{
 		public string Name { get; private set; }
 		public static Typeface Default { get; } = new Typeface { Name = "default" };
+		public static Typeface Create (string familyName, TypefaceStyle style) => new Typeface { Name = familyName + (style == TypefaceStyle.Normal ? "" : "-" + style.ToString ().ToLowerInvariant ()) };
 		public static Typeface DefaultBold { get; } = new Typeface { Name = "default-bold" };
 		public static Typeface CreateFromAsset (Content.Res.AssetManager mgr, string path)
 		{
@@ -109,6 +110,11 @@ namespace Android.Graphics.Drawables
 	{
 		public string Name { get; set; }
 		public virtual int IntrinsicWidth => -1;
+		public static Drawable CreateFromPath (string pathName)
+		{
+			var bitmap = BitmapFactory.DecodeFile (pathName);
+			return bitmap == null ? null : new BitmapDrawable (bitmap) { Name = System.IO.Path.GetFileName (pathName) };
+		}
 		public virtual int IntrinsicHeight => -1;
 	}
 

@@ -10,7 +10,10 @@ namespace Android.Views
 {
 	public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
-	public interface IViewParent { }
+	public interface IViewParent
+	{
+		IViewParent Parent { get; }
+	}
 
 	public class View : Java.Lang.Object
 	{
@@ -18,14 +21,22 @@ namespace Android.Views
 		public View (Context context, Util.IAttributeSet attrs) : this (context) { }
 
 		public Context Context { get; }
+		public Content.Res.Resources Resources => Context.Resources;
 		public int Id { get; set; } = -1;
 		public Java.Lang.Object Tag { get; set; }
 		public ViewStates Visibility { get; set; }
 		public IViewParent Parent { get; internal set; }
 		public ViewGroup.LayoutParams LayoutParameters { get; set; }
 		public int MinimumHeight { get; private set; }
-		public int Width { get; set; }
-		public int Height { get; set; }
+		public int Left { get; set; }
+		public int Top { get; set; }
+		public Animations.Animation Animation { get; set; }
+		int? _width, _height;
+		/// <summary>Set, or from the layout params: a match_parent view is as wide as its parent, the outermost as the screen.</summary>
+		public int Width { get => _width ?? measure (LayoutParameters?.Width, p => p.Width, Context.Resources.DisplayMetrics.WidthPixels); set => _width = value; }
+		public int Height { get => _height ?? measure (LayoutParameters?.Height, p => p.Height, Context.Resources.DisplayMetrics.HeightPixels); set => _height = value; }
+		int measure (int? spec, Func<View, int> ofParent, int screen) =>
+			spec >= 0 ? spec.Value : spec == ViewGroup.LayoutParams.WrapContent ? 0 : Parent is View p ? ofParent (p) : screen;
 		public float TranslationX { get; set; }
 		public float TranslationY { get; set; }
 		public float ScaleX { get; set; } = 1f;
@@ -40,6 +51,19 @@ namespace Android.Views
 		public virtual void SetBackgroundColor (Graphics.Color color) { }
 		public void SetBackgroundResource (int resid) => Background = Context.Resources.GetDrawable (resid);
 		public void SetBackgroundDrawable (Graphics.Drawables.Drawable d) => Background = d;
+
+		/// <summary>The deepest view at this point that takes clicks, as a finger on the screen reaches it.</summary>
+		public View ClickTarget ()
+		{
+			if (this is ViewGroup g)
+				for (int i = g.ChildCount - 1; i >= 0; i--) {
+					var c = g.GetChildAt (i);
+					var t = c.Visibility == ViewStates.Visible ? c.ClickTarget () : null;
+					if (t != null)
+						return t;
+				}
+			return Click != null ? this : null;
+		}
 
 		public bool PerformClick ()
 		{
@@ -186,9 +210,35 @@ namespace Android.Views
 				}
 			}
 			if (view is ViewGroup group)
-				foreach (var c in e.Elements ())
-					group.AddView (build (c));
+				foreach (var c in e.Elements ()) {
+					var child = build (c);
+					child.LayoutParameters = layoutParams (group, c);
+					group.AddView (child);
+				}
 			return view;
+		}
+
+		/// <summary>The layout params of the parent's kind, from layout_width and layout_height.</summary>
+		ViewGroup.LayoutParams layoutParams (ViewGroup parent, XElement e)
+		{
+			int size (string name)
+			{
+				var v = (string)e.Attribute (A + name) ?? "wrap_content";
+				if (v == "fill_parent" || v == "match_parent")
+					return ViewGroup.LayoutParams.MatchParent;
+				if (v == "wrap_content" || !char.IsDigit (v [0]))
+					return ViewGroup.LayoutParams.WrapContent;
+				var n = float.Parse (new string (v.TakeWhile (ch => char.IsDigit (ch) || ch == '.').ToArray ()), System.Globalization.CultureInfo.InvariantCulture);
+				return (int)(v.EndsWith ("px") ? n : n * _context.Resources.DisplayMetrics.Density);
+			}
+			int w = size ("layout_width"), h = size ("layout_height");
+			if (parent is Widget.FrameLayout)
+				return new Widget.FrameLayout.LayoutParams (w, h);
+			if (parent is Widget.LinearLayout)
+				return new Widget.LinearLayout.LayoutParams (w, h);
+			if (parent is Widget.RelativeLayout)
+				return new Widget.RelativeLayout.LayoutParams (w, h);
+			return new ViewGroup.MarginLayoutParams (w, h);
 		}
 
 		string resolveString (string v) => v.StartsWith ("@string/") ? _context.Resources.GetString (AppResources.Id ("string", v.Substring (8))) : v;
@@ -259,6 +309,8 @@ namespace Android.Util
 {
 	public interface IAttributeSet { }
 
+	public enum LogPriority { Verbose = 2, Debug = 3, Info = 4, Warn = 5, Error = 6 }
+
 	public class DisplayMetrics : Java.Lang.Object
 	{
 		public float Density { get; set; } = 2f;
@@ -280,6 +332,8 @@ namespace Android.Util
 		public static int Debug (string tag, string format, params object[] args) => write ("D", tag, string.Format (format, args));
 		public static int Info (string tag, string format, params object[] args) => write ("I", tag, string.Format (format, args));
 		public static int Error (string tag, string format, params object[] args) => write ("E", tag, string.Format (format, args));
+		public static int Verbose (string tag, string msg) => write ("V", tag, msg);
+		public static bool IsLoggable (string tag, LogPriority level) => true;
 	}
 }
 namespace Android.Util { public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 } }

@@ -68,6 +68,8 @@ namespace Android.Widget
 		public void SetTypeface (Graphics.Typeface tf, Graphics.TypefaceStyle style) => Typeface = tf;
 		public void SetTextSize (Util.ComplexUnitType unit, float size) => TextSize = size;
 		public void SetText (string text) => Text = text;
+		public int MaxLines { get; private set; }
+		public void SetMaxLines (int maxlines) => MaxLines = maxlines;
 		public Graphics.Color CurrentTextColor => TextColor;
 	}
 
@@ -125,6 +127,7 @@ namespace Android.Widget
 		public virtual int ViewTypeCount => 1;
 		public virtual int GetItemViewType (int position) => 0;
 		public abstract long GetItemId (int position);
+		public virtual Java.Lang.Object GetItem (int position) => null;
 		public abstract View GetView (int position, View convertView, ViewGroup parent);
 		public void NotifyDataSetChanged () => DataSetChanged?.Invoke (this, EventArgs.Empty);
 	}
@@ -163,13 +166,15 @@ namespace Android.Widget
 			public long Id { get; }
 		}
 
-		/// <summary>The rows as the adapter builds them through GetView.</summary>
-		public abstract IList<View> Rows { get; }
-
-		/// <summary>A tap on row N.</summary>
+		/// <summary>A tap on row N: a view in the row that takes clicks gets it, else the list.</summary>
 		public void PerformItemClick (int position)
 		{
-			var row = Rows [position];
+			var row = GetChildAt (position);
+			var target = row.ClickTarget ();
+			if (target != null) {
+				target.PerformClick ();
+				return;
+			}
 			ItemClick?.Invoke (this, new ItemClickEventArgs (this, row, position, position));
 			OnItemClickListener?.OnItemClick (this, row, position, position);
 		}
@@ -180,15 +185,30 @@ namespace Android.Widget
 		protected AdapterView (Context context) : base (context) { }
 		protected AdapterView (Context context, Util.IAttributeSet attrs) : base (context, attrs) { }
 
-		public virtual T Adapter { get; set; }
+		T _adapter;
 
-		public override IList<View> Rows
+		/// <summary>The rows are the list's children, built through the adapter's GetView, again when its data change.</summary>
+		public virtual T Adapter
 		{
-			get {
-				var rows = new List<View> ();
-				for (int i = 0; Adapter != null && i < Adapter.Count; i++)
-					rows.Add (Adapter.GetView (i, null, this));
-				return rows;
+			get => _adapter;
+			set {
+				if (_adapter is BaseAdapter old)
+					old.DataSetChanged -= rebuild;
+				_adapter = value;
+				if (_adapter is BaseAdapter b)
+					b.DataSetChanged += rebuild;
+				rebuild (this, EventArgs.Empty);
+			}
+		}
+
+		void rebuild (object sender, EventArgs e)
+		{
+			RemoveAllViews ();
+			for (int i = 0; _adapter != null && i < _adapter.Count; i++) {
+				var row = _adapter.GetView (i, null, this);
+				if (row.Parent != null)
+					((ViewGroup)row.Parent).RemoveView (row);
+				AddView (row);
 			}
 		}
 	}
@@ -197,6 +217,10 @@ namespace Android.Widget
 	{
 		public ListView (Context context) : base (context) { }
 		public ListView (Context context, Util.IAttributeSet attrs) : base (context, attrs) { }
+		public Graphics.Drawables.Drawable Divider { get; set; }
+		/// <summary>Every row is on screen.</summary>
+		public int FirstVisiblePosition => 0;
+		public int LastVisiblePosition => (Adapter?.Count ?? 0) - 1;
 	}
 
 	public class GridView : AdapterView<IListAdapter>

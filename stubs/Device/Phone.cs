@@ -52,8 +52,8 @@ namespace Device
 					completed = ThreadPool.CompletedWorkItemCount;
 					since.Restart ();
 				}
-				// Background timers may keep the pool busy: after a few seconds only the UI thread counts.
-				if ((since.ElapsedMilliseconds >= idleMillis || sw.ElapsedMilliseconds > 3000) && Looper.MainLooper.IsIdle (idleMillis))
+				// Background timers may keep the pool busy: after a second only the UI thread counts.
+				if ((since.ElapsedMilliseconds >= idleMillis || sw.ElapsedMilliseconds > 1000) && Looper.MainLooper.IsIdle (idleMillis))
 					return;
 				Thread.Sleep (20);
 			}
@@ -94,7 +94,10 @@ namespace Device
 					var v = find (parts [1]);
 					if (parts.Length > 2 && v is AdapterView list)
 						list.PerformItemClick (int.Parse (parts [2]));
-					else
+					else if (parts.Length > 2 && v is ViewGroup g) {
+						var item = g.GetChildAt (int.Parse (parts [2]));
+						(item.ClickTarget () ?? item).PerformClick ();
+					} else
 						v.PerformClick ();
 					return 0;
 				});
@@ -107,6 +110,12 @@ namespace Device
 					AlertDialog.Open.Last ().Press (int.Parse (parts [1]));
 					return 0;
 				});
+				break;
+			case "shake":
+				// Still, then a jolt a moment later: the accelerometer as a shaken phone gives it.
+				Android.Hardware.SensorManager.Feed (0, 0, 9.8f);
+				Thread.Sleep (300);
+				Android.Hardware.SensorManager.Feed (30, 30, 9.8f);
 				break;
 			case "back":
 				AppProcess.Back ();
@@ -154,16 +163,15 @@ namespace Device
 				sb.Append (" \"").Append (tv.Text).Append ('"');
 			if (v is ImageView iv && iv.Drawable?.Name != null)
 				sb.Append (" image:").Append (iv.Drawable.Name);
+			if (v.Left != 0)
+				sb.Append (" left=").Append (v.Left);
 			sb.AppendLine ();
-			if (v is AdapterView list) {
-				var rows = list.Rows;
-				for (int i = 0; i < rows.Count; i++) {
-					sb.Append (indent).Append ("  row ").Append (i).AppendLine ();
-					dump (sb, rows [i], depth + 2);
+			if (v is ViewGroup g)
+				for (int i = 0; i < g.ChildCount; i++) {
+					if (v is AdapterView)
+						sb.Append (indent).Append ("  row ").Append (i).AppendLine ();
+					dump (sb, g.GetChildAt (i), depth + (v is AdapterView ? 2 : 1));
 				}
-			} else if (v is ViewGroup g)
-				for (int i = 0; i < g.ChildCount; i++)
-					dump (sb, g.GetChildAt (i), depth + 1);
 		}
 	}
 }

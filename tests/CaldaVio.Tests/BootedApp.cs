@@ -57,6 +57,53 @@ namespace CaldaVio.Tests
 			get { lock (_log) return _log.ToString (); }
 		}
 
+		/// <summary>The log written since the mark.</summary>
+		public string LogSince (int mark) => Log.Substring (mark);
+
+		/// <summary>Opens a route as the app itself does, and waits for the screen to show the text.</summary>
+		public string Open (string route, string expected)
+		{
+			Android.OS.Looper.MainLooper.Invoke (() => {
+				CYTERIA.NavigationSystem.Container.Default.Resolve<CaldaVio.INavigationService> ().NavigateTo (route);
+				return 0;
+			});
+			Phone.WaitIdle ();
+			return Phone.WaitFor (expected);
+		}
+
+		/// <summary>Waits until the log since the mark holds the text.</summary>
+		public bool WaitForLog (int mark, string text, int maxMillis = 20000)
+		{
+			var sw = System.Diagnostics.Stopwatch.StartNew ();
+			while (!LogSince (mark).Contains (text) && sw.ElapsedMilliseconds < maxMillis)
+				System.Threading.Thread.Sleep (50);
+			return LogSince (mark).Contains (text);
+		}
+
+		/// <summary>The index of the row showing the text in the list with that id.</summary>
+		public int Row (string listId, string text)
+		{
+			return Android.OS.Looper.MainLooper.Invoke (() => {
+				var list = (Android.Views.ViewGroup)Android.App.AppProcess.Top.FindViewById (Android.Runtime.AppResources.Id ("id", listId));
+				for (int i = 0; i < list.ChildCount; i++) {
+					var sb = new StringBuilder ();
+					texts (list.GetChildAt (i), sb);
+					if (sb.ToString ().Contains ("|" + text + "|"))
+						return i;
+				}
+				return -1;
+			});
+		}
+
+		static void texts (Android.Views.View v, StringBuilder sb)
+		{
+			if (v is Android.Widget.TextView t)
+				sb.Append ('|').Append (t.Text).Append ('|');
+			if (v is Android.Views.ViewGroup g)
+				for (int i = 0; i < g.ChildCount; i++)
+					texts (g.GetChildAt (i), sb);
+		}
+
 		sealed class Tee : TextWriter
 		{
 			readonly TextWriter _out;

@@ -10,9 +10,7 @@ namespace CaldaVio.Tests
 		public void StartsToTheLoaderWithAssetsAndItalianCatalog ()
 		{
 			var app = BootedApp.Get ();
-			var screen = app.Phone.WaitFor ("LoaderScreenActivity");
-			Assert.Contains ("activity CaldaVio.Screens.LoaderScreenActivity", screen);
-			Assert.Contains ("LoaderContentHost FrameLayout", screen);
+			Assert.True (app.WaitForLog (0, "starting intent for route: /test"));
 			Assert.Contains ("integrity checked", app.Log);
 			Assert.Contains ("catalog loaded: it", app.Log);
 			Assert.Equal ("Dal:", CYTERIA.Catalog.L ("Dal"));

@@ -1,7 +1,6 @@
 using Android.Gms.Analytics;
 using Android.Gms.Analytics.HitBuilders;
 using CYTERIA;
-using CYTERIA.Essentials.PCL;
 using CYTERIA.Logging;
 
 namespace CaldaVio.AL

@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using CaldaVio.UI;
-using CYTERIA.Collections;
 using Android.Content.PM;
 using CaldaVio.ViewModels;
 using CYTERIA;

@@ -12,7 +12,6 @@ using Android.Util;
 using CYTERIA;
 using CYTERIA.NavigationSystem;
 using Newtonsoft.Json;
-using CYTERIA.Essentials;
 using Android.Runtime;
 using System.Threading.Tasks;
 
@@ -72,6 +71,11 @@ namespace CaldaVio.Screens
 		bool isHome = false;
 
 		LinearLayout lbase;
+
+		/// <summary>
+		/// The frame's content host, where each wizard step replaces the previous one.
+		/// </summary>
+		ViewGroup _parent { get { return eg; } }
 
 		Android.Hardware.SensorManager _sensorManager;
 		Android.Hardware.Sensor _sensor;
@@ -155,7 +159,7 @@ namespace CaldaVio.Screens
 			}
 
 			Android.Util.Log.Info("PUSH", "MainActivity : OnResume");
-			notifToken = CYTERIANotificationCenter.Default.On<CYTERIANotificationCenter.AndroidNotification>(onNotification);
+			notifToken = CYTERIANotificationCenter.Default.On(onNotification);
 		}
 
 		/// <summary>

@@ -3,8 +3,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Widget;
 
-using DropNet.Models;
-
 using System.Collections.Generic;
 using CaldaVio.ViewModels;
 using CYTERIA;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CYTERIA.NavigationSystem;
 using CYTERIA.Rx;
-using CYTERIA.BL;
 using Newtonsoft.Json.Linq;
 using CaldaVio.SL;
 

@@ -49,6 +49,17 @@ namespace CaldaVio.ViewModels
 			Dove = (dove ??  new List<string>()).ToList();
 		}
 
+		/// <summary>
+		/// The wizard has no location order.
+		/// </summary>
+		public System.Threading.Tasks.Task<bool> OrderByLocation(){
+			return System.Threading.Tasks.Task.FromResult(false);
+		}
+
+		public bool StopOrderByLocation(){
+			return false;
+		}
+
 		public IEnumerable<DateTime> GetFilterQuando(){
 			// The date range offered runs from today to the same day one year later.
 			return new DateTime[]{DateTime.Today, DateTime.Today.AddYears(1)};

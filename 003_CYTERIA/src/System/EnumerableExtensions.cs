@@ -8,6 +8,15 @@ namespace System
 {
     public static class EnumerableExtensions
     {
+        /// <summary>
+        /// Runs the action on each item, in order.
+        /// </summary>
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+                action(item);
+        }
+
         public static async Task ForEachAsync<T>(
             this IEnumerable<T> source, Func<T, Task> body)
         {

@@ -35,11 +35,22 @@ namespace Components.Net
         public abstract WebResponse response { get; set; }
 
         /// <summary>
-        /// The response's Last-Modified header, null before a response.
+        /// The response's Last-Modified header; null before a response, or once the response is
+        /// closed and its headers are gone.
         /// </summary>
         public string LastModifiedResponseHeader
         {
-            get { return response == null ? null : response.Headers[HttpResponseHeader.LastModified]; }
+            get
+            {
+                try
+                {
+                    return response == null ? null : response.Headers[HttpResponseHeader.LastModified];
+                }
+                catch (ObjectDisposedException)
+                {
+                    return null;
+                }
+            }
         }
 
         public bool Aborted { get; private set; }
