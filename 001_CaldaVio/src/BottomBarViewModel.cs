@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using CYTERIA.NavigationSystem;
-using CYTERIA.BL;
 
 using CaldaVio.DL;
 using Newtonsoft.Json.Linq;

@@ -10,7 +10,6 @@ using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
 using CYTERIA.NavigationSystem;
-using CYTERIA.Essentials.PCL;
 
 using System.Runtime;
 using Android.Runtime;

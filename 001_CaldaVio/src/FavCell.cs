@@ -10,7 +10,6 @@ using CYTERIA.Logging;
 using System.Collections.Generic;
 using Android.Graphics.Drawables;
 using CYTERIA.Rx;
-using CYTERIA.Look;
 using Android.Graphics;
 using CYTERIA.NavigationSystem;
 

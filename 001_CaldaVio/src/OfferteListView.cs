@@ -1,13 +1,12 @@
 namespace CaldaVio
 {
-    using NavigationSystem;
+    using CYTERIA.NavigationSystem;
     using Android.App;
     using Android.OS;
     using CaldaVio.ViewModels;
     using System;
     using CaldaVio.Screens;
     using Android.Widget;
-    using Bootstrapper;
 
     using Android.Views;
 

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Android.App;
-using Android.Appwidget;
 using Android.Content;
 using Android.Graphics;
-using Android.Nfc;
 using Android.OS;
 using Android.Runtime;
 using Android.Util;
@@ -14,7 +12,6 @@ using CYTERIA;
 using CYTERIA.NavigationSystem;
 using CaldaVio.ViewModels;
 using CaldaVio.Screens;
-using CYTERIA.Look;
 using CaldaVio.UI;
 using CYTERIA.Rx;
 using CYTERIA.Logging;

@@ -1021,6 +1021,21 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			// aapt resource value: 0x7f0a0059
 			public const int txtMenuSize = 2131361881;
 			
+			// aapt resource value: 0x7f0a005a
+			public const int TextSizeFilterItem = 2131361882;
+			
+			// aapt resource value: 0x7f0a005b
+			public const int TextSizeNav = 2131361883;
+			
+			// aapt resource value: 0x7f0a005c
+			public const int TextSizeNoResult = 2131361884;
+			
+			// aapt resource value: 0x7f0a005d
+			public const int basetext_normal = 2131361885;
+			
+			// aapt resource value: 0x7f0a005e
+			public const int tt_8 = 2131361886;
+			
 			static Dimension()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -1993,6 +2008,12 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			
 			// aapt resource value: 0x7f02013f
 			public const int btncerca = 2130837823;
+			
+			// aapt resource value: 0x7f020140
+			public const int noResult = 2130837824;
+			
+			// aapt resource value: 0x7f020141
+			public const int nosearch = 2130837825;
 			
 			static Drawable()
 			{
@@ -3006,6 +3027,96 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			// aapt resource value: 0x7f07014c
 			public const int vacanze_titolo = 2131165516;
 			
+			// aapt resource value: 0x7f07014d
+			public const int ImageMail = 2131165517;
+			
+			// aapt resource value: 0x7f07014e
+			public const int ImageTel = 2131165518;
+			
+			// aapt resource value: 0x7f07014f
+			public const int ListHeadTitle = 2131165519;
+			
+			// aapt resource value: 0x7f070150
+			public const int btOK = 2131165520;
+			
+			// aapt resource value: 0x7f070151
+			public const int btQui = 2131165521;
+			
+			// aapt resource value: 0x7f070152
+			public const int btResetQ = 2131165522;
+			
+			// aapt resource value: 0x7f070153
+			public const int btResetQuiT = 2131165523;
+			
+			// aapt resource value: 0x7f070154
+			public const int btRic = 2131165524;
+			
+			// aapt resource value: 0x7f070155
+			public const int btVisualQuiT = 2131165525;
+			
+			// aapt resource value: 0x7f070156
+			public const int btVisualizzaQ = 2131165526;
+			
+			// aapt resource value: 0x7f070157
+			public const int btnBackToSection = 2131165527;
+			
+			// aapt resource value: 0x7f070158
+			public const int btnservizi = 2131165528;
+			
+			// aapt resource value: 0x7f070159
+			public const int cellListViewContainer = 2131165529;
+			
+			// aapt resource value: 0x7f07015a
+			public const int cellTitle = 2131165530;
+			
+			// aapt resource value: 0x7f07015b
+			public const int cell_container = 2131165531;
+			
+			// aapt resource value: 0x7f07015c
+			public const int cell_list = 2131165532;
+			
+			// aapt resource value: 0x7f07015d
+			public const int dpFrame = 2131165533;
+			
+			// aapt resource value: 0x7f07015e
+			public const int filterD = 2131165534;
+			
+			// aapt resource value: 0x7f07015f
+			public const int filterQ = 2131165535;
+			
+			// aapt resource value: 0x7f070160
+			public const int filterbar = 2131165536;
+			
+			// aapt resource value: 0x7f070161
+			public const int gridView = 2131165537;
+			
+			// aapt resource value: 0x7f070162
+			public const int labTitolo = 2131165538;
+			
+			// aapt resource value: 0x7f070163
+			public const int lbRic = 2131165539;
+			
+			// aapt resource value: 0x7f070164
+			public const int lb_titolo = 2131165540;
+			
+			// aapt resource value: 0x7f070165
+			public const int locList = 2131165541;
+			
+			// aapt resource value: 0x7f070166
+			public const int relativeLayout1 = 2131165542;
+			
+			// aapt resource value: 0x7f070167
+			public const int sectionBar = 2131165543;
+			
+			// aapt resource value: 0x7f070168
+			public const int txRic = 2131165544;
+			
+			// aapt resource value: 0x7f070169
+			public const int txtAl = 2131165545;
+			
+			// aapt resource value: 0x7f07016a
+			public const int txtDal = 2131165546;
+			
 			static Id()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -3301,6 +3412,27 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			
 			// aapt resource value: 0x7f030057
 			public const int layoutNavigationWrapper = 2130903127;
+			
+			// aapt resource value: 0x7f030058
+			public const int FilterDove = 2130903128;
+			
+			// aapt resource value: 0x7f030059
+			public const int FilterQuando = 2130903129;
+			
+			// aapt resource value: 0x7f03005a
+			public const int FilterableListView = 2130903130;
+			
+			// aapt resource value: 0x7f03005b
+			public const int ListViewBase = 2130903131;
+			
+			// aapt resource value: 0x7f03005c
+			public const int RicercaFilter = 2130903132;
+			
+			// aapt resource value: 0x7f03005d
+			public const int ServiziControl = 2130903133;
+			
+			// aapt resource value: 0x7f03005e
+			public const int ServiziHome = 2130903134;
 			
 			static Layout()
 			{

@@ -16,6 +16,7 @@ namespace Android.Content
 		public const string SensorService = "sensor";
 		public const string NotificationService = "notification";
 		public const string PowerService = "power";
+		public const string InputMethodService = "input_method";
 
 		public virtual Res.AssetManager Assets => Res.AssetManager.Instance;
 		public virtual Res.Resources Resources => Res.Resources.Instance;
@@ -32,6 +33,7 @@ namespace Android.Content
 			case SensorService: return Hardware.SensorManager.Instance;
 			case NotificationService: return App.NotificationManager.Instance;
 			case PowerService: return new OS.PowerManager ();
+			case InputMethodService: return new Views.InputMethods.InputMethodManager ();
 			}
 			return null;
 		}

@@ -10,6 +10,12 @@ namespace Java.Lang
 		public Object (IntPtr handle, Android.Runtime.JniHandleOwnership transfer) { Handle = handle; }
 		public void Dispose () { Dispose (true); GC.SuppressFinalize (this); }
 		protected virtual void Dispose (bool disposing) { }
+
+		public static implicit operator Object (int value) => new Integer (value);
+		public static implicit operator Object (string value) => new String (value);
+		public static explicit operator int (Object value) => ((Integer)value).IntValue ();
+		public static explicit operator long (Object value) => ((Integer)value).IntValue ();
+		public static explicit operator string (Object value) => value?.ToString ();
 	}
 
 	public class Integer : Object

@@ -10,6 +10,13 @@ namespace Android.Views
 {
 	public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
+	public enum MeasureSpecMode { Unspecified = 0, Exactly = 1073741824, AtMost = -2147483648 }
+
+	[Flags]
+	public enum GravityFlags { NoGravity = 0, Top = 48, Bottom = 80, Left = 3, Right = 5, CenterVertical = 16, CenterHorizontal = 1, Center = 17 }
+
+	public interface IBinder { }
+
 	public interface IViewParent
 	{
 		IViewParent Parent { get; }
@@ -46,6 +53,29 @@ namespace Android.Views
 		public Graphics.Drawables.Drawable Background { get; set; }
 
 		public event EventHandler Click;
+		public event EventHandler<TouchEventArgs> Touch;
+		public IBinder WindowToken => null;
+
+		public class TouchEventArgs : EventArgs
+		{
+			public TouchEventArgs (bool handled, MotionEvent e) { Handled = handled; Event = e; }
+			public bool Handled { get; set; }
+			public MotionEvent Event { get; }
+		}
+
+		/// <summary>A finger's tap: down and up to the touch handlers, then a click unless they took it.</summary>
+		public void Tap ()
+		{
+			if (Touch != null) {
+				var down = new TouchEventArgs (true, new MotionEvent { Action = MotionEventActions.Down });
+				Touch (this, down);
+				var up = new TouchEventArgs (true, new MotionEvent { Action = MotionEventActions.Up });
+				Touch (this, up);
+				if (down.Handled && up.Handled)
+					return;
+			}
+			PerformClick ();
+		}
 
 		public void SetMinimumHeight (int minHeight) => MinimumHeight = minHeight;
 		public virtual void SetBackgroundColor (Graphics.Color color) { }
@@ -62,7 +92,7 @@ namespace Android.Views
 					if (t != null)
 						return t;
 				}
-			return Click != null ? this : null;
+			return Click != null || Touch != null ? this : null;
 		}
 
 		public bool PerformClick ()
@@ -76,6 +106,16 @@ namespace Android.Views
 
 		public virtual bool DispatchTouchEvent (MotionEvent e) => OnTouchEvent (e);
 		public virtual bool OnTouchEvent (MotionEvent e) => false;
+		public static class MeasureSpec
+		{
+			public static int MakeMeasureSpec (int size, MeasureSpecMode mode) => size;
+		}
+
+		/// <summary>Nothing is laid out: a view measures as its layout size.</summary>
+		public void Measure (int widthMeasureSpec, int heightMeasureSpec) { }
+		public int MeasuredHeight => Height;
+		public int MeasuredWidth => Width;
+
 		public virtual void Invalidate () { }
 		public void RequestLayout () { }
 	}
@@ -146,6 +186,7 @@ namespace Android.Views
 			public int TopMargin { get; set; }
 			public int RightMargin { get; set; }
 			public int BottomMargin { get; set; }
+			public GravityFlags Gravity { get; set; }
 			public void SetMargins (int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
 		}
 	}
@@ -337,3 +378,15 @@ namespace Android.Util
 	}
 }
 namespace Android.Util { public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 } }
+
+namespace Android.Views.InputMethods
+{
+	public enum ImeAction { None = 1, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6 }
+	public enum HideSoftInputFlags { None = 0 }
+
+	/// <summary>The phone has no soft keyboard on screen: hiding it does nothing.</summary>
+	public class InputMethodManager : Java.Lang.Object
+	{
+		public bool HideSoftInputFromWindow (IBinder windowToken, HideSoftInputFlags flags) => true;
+	}
+}

@@ -61,6 +61,7 @@ namespace Android.Widget
 			}
 		}
 		public string Hint { get; set; }
+		public Views.GravityFlags Gravity { get; set; }
 		public Graphics.Typeface Typeface { get; set; }
 		public float TextSize { get; set; }
 		public Graphics.Color TextColor { get; private set; }
@@ -83,6 +84,15 @@ namespace Android.Widget
 	{
 		public EditText (Context context) : base (context) { }
 		public EditText (Context context, Util.IAttributeSet attrs) : base (context, attrs) { }
+		public Views.InputMethods.ImeAction ImeOptions { get; set; }
+	}
+
+	public class DatePicker : FrameLayout
+	{
+		public DatePicker (Context context) : base (context) { }
+		public DatePicker (Context context, Util.IAttributeSet attrs) : base (context, attrs) { }
+		public DateTime DateTime { get; set; } = DateTime.Today;
+		public void UpdateDate (int year, int month, int dayOfMonth) => DateTime = new DateTime (year, month + 1, dayOfMonth);
 	}
 
 	public class ImageView : View
@@ -172,7 +182,7 @@ namespace Android.Widget
 			var row = GetChildAt (position);
 			var target = row.ClickTarget ();
 			if (target != null) {
-				target.PerformClick ();
+				target.Tap ();
 				return;
 			}
 			ItemClick?.Invoke (this, new ItemClickEventArgs (this, row, position, position));
@@ -218,6 +228,7 @@ namespace Android.Widget
 		public ListView (Context context) : base (context) { }
 		public ListView (Context context, Util.IAttributeSet attrs) : base (context, attrs) { }
 		public Graphics.Drawables.Drawable Divider { get; set; }
+		public int DividerHeight { get; set; }
 		/// <summary>Every row is on screen.</summary>
 		public int FirstVisiblePosition => 0;
 		public int LastVisiblePosition => (Adapter?.Count ?? 0) - 1;
@@ -227,6 +238,9 @@ namespace Android.Widget
 	{
 		public GridView (Context context) : base (context) { }
 		public GridView (Context context, Util.IAttributeSet attrs) : base (context, attrs) { }
+		public int NumColumns { get; set; } = 1;
+		public void SetHorizontalSpacing (int spacing) { }
+		public void SetVerticalSpacing (int spacing) { }
 	}
 
 	public class ScrollView : FrameLayout

@@ -96,14 +96,21 @@ namespace Device
 						list.PerformItemClick (int.Parse (parts [2]));
 					else if (parts.Length > 2 && v is ViewGroup g) {
 						var item = g.GetChildAt (int.Parse (parts [2]));
-						(item.ClickTarget () ?? item).PerformClick ();
+						(item.ClickTarget () ?? item).Tap ();
 					} else
-						v.PerformClick ();
+						v.Tap ();
 					return 0;
 				});
 				break;
 			case "type":
 				ui (() => ((TextView)find (parts [1])).Text = parts.Length > 2 ? parts [2] : "");
+				break;
+			case "date":
+				ui (() => ((DatePicker)find (parts [1])).DateTime = DateTime.ParseExact (parts [2], "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture));
+				break;
+			case "gps":
+				var ll = parts [1..].SelectMany (p => p.Split (' ', StringSplitOptions.RemoveEmptyEntries)).Select (p => double.Parse (p, System.Globalization.CultureInfo.InvariantCulture)).ToArray ();
+				Xamarin.Geolocation.Geolocator.Fix (ll [0], ll [1]);
 				break;
 			case "dialog":
 				ui (() => {

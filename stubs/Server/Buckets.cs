@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Text.Json.Nodes;
 
 namespace Server
@@ -96,8 +97,14 @@ namespace Server
 			});
 		}
 
-		/// <summary>A set operation; "$SERVER" in the document becomes this server's address.</summary>
-		static JsonObject set (string key, JsonNode doc, string serverUrl) =>
-			new JsonObject { ["op"] = "set", ["key"] = key, ["doc"] = JsonNode.Parse (doc.ToJsonString ().Replace ("$SERVER", serverUrl)) };
+		static readonly System.Text.Json.JsonSerializerOptions s_relaxed = new System.Text.Json.JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
+		/// <summary>A set operation; in the document "$SERVER" becomes this server's address, and "$TODAY+N" the date N days from today.</summary>
+		static JsonObject set (string key, JsonNode doc, string serverUrl)
+		{
+			var text = Regex.Replace (doc.ToJsonString (s_relaxed).Replace ("$SERVER", serverUrl), @"\$TODAY([+-]\d+)?",
+				m => DateTime.Today.AddDays (m.Groups [1].Success ? int.Parse (m.Groups [1].Value) : 0).ToString ("yyyy-MM-dd'T'HH:mm:ss"));
+			return new JsonObject { ["op"] = "set", ["key"] = key, ["doc"] = JsonNode.Parse (text) };
+		}
 	}
 }

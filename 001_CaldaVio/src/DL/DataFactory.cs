@@ -88,6 +88,14 @@ namespace CaldaVio.DL
 		}
 
 		/// <summary>
+		/// The channels, which events share with the offers.
+		/// </summary>
+		public IEnumerable<ListItemModel> GetEventiCanali()
+		{
+			return GetFilterCanali();
+		}
+
+		/// <summary>
 		/// A null search becomes an empty pattern, which matches every title. Only offers not yet
 		/// ended are returned, latest end first.
 		/// </summary>

@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Locations;
 using Android.OS;
-using Android.Provider;
-using FModel;
 using CYTERIA;
 using CYTERIA.NavigationSystem;
 using CaldaVio.SL;

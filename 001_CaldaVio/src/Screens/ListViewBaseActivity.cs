@@ -13,10 +13,11 @@ using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
 using CYTERIA.NavigationSystem;
-using CYTERIA.Essentials.PCL;
 using CaldaVio.UI;
 using Android.App;
 using CYTERIA.Logging;
+using Log = CYTERIA.Logging.Log;
+using Color = Android.Graphics.Color;
 
 namespace CaldaVio.Screens
 {
@@ -26,6 +27,7 @@ namespace CaldaVio.Screens
 	/// </summary>
 	public abstract class ListViewBaseActivity : BaseScreenActivityWithNavBar
 	{
+		protected FrameLayout container;
 		protected ListView cellContainer;
 		protected TextView titolo;
 		protected Button back;

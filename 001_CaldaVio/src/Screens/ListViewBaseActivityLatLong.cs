@@ -8,17 +8,16 @@ namespace CaldaVio.Screens
     using Android.Graphics;
     using Android.OS;
     using Android.Runtime;
-    using Android.Support.V4.Widget;
     using Android.Views;
     using Android.Widget;
     using CYTERIA;
     using CYTERIA.Logging;
     using CYTERIA.NavigationSystem;
+    using Resource = CaldaVio.Resource;
+    using Color = Android.Graphics.Color;
     using CaldaVio.Screens;
     using CaldaVio.UI;
     using CaldaVio.ViewModels;
-    using CaldaVio.WebService;
-    using static Android.App.DatePickerDialog;
     using Android.Text;
     using Android.Views.InputMethods;
 

@@ -13,6 +13,7 @@ namespace CaldaVio.Screens
 	using CYTERIA;
 	using CaldaVio.ViewModels;
 	using CYTERIA.NavigationSystem;
+	using Resource = CaldaVio.Resource;
 
 
 	/// <summary>

@@ -15,7 +15,7 @@ namespace CaldaVio.Screens
 	using CaldaVio.ViewModels;
 	using CYTERIA;
 	using CYTERIA.NavigationSystem;
-	using CYTERIA.Look;
+	using Resource = CaldaVio.Resource;
 	using CYTERIA.Rx;
 
 

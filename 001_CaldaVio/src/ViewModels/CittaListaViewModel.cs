@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CYTERIA.NavigationSystem;
-using CYTERIA.BL;
 using System.Threading.Tasks;
 using CYTERIA.Rx;
 using Newtonsoft.Json.Linq;
@@ -116,7 +115,7 @@ namespace CaldaVio.ViewModels
                     // Single quotes are doubled so a name like "Reggio nell'Emilia" stays one SQL
                     // string literal; a null entry becomes an empty pattern, which matches every
                     // row.
-                    filtro += $" OR (citta_province like '%{(d ?? string.Empty).Replace("'", "''")}%')";
+                    filtro += $" OR (citta_provincia like '%{(d ?? string.Empty).Replace("'", "''")}%')";
                 }
                 await Task.Run(() => result = DF.GetListaCitta(filtro, filtroData));
             }

@@ -1,9 +1,6 @@
 using CYTERIA.NavigationSystem;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-
-using CYTERIA.BL;
-using CYTERIA.BL;
 using CaldaVio.BL;
 
 namespace CaldaVio.ViewModels

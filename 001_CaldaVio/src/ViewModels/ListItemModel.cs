@@ -165,12 +165,11 @@ namespace CaldaVio.ViewModels
         }
 
         /// <summary>
-        /// Only the day of the month is compared, so the 5th of March and the 5th of April are
-        /// shown as a single date.
+        /// An event that starts and ends on the same date is shown as that single date.
         /// </summary>
         public string StringDate()
         {
-            if (evento_inizio.Day == evento_fine.Day)
+            if (evento_inizio.Date == evento_fine.Date)
             {
                 return string.Format("{0} {1}", CYTERIA.Catalog.L("Il"), evento_inizio.ToString("dd MMM yyyy", new CultureInfo(CYTERIA.Catalog.L("CultureInfo"))));
 
@@ -226,7 +225,7 @@ namespace CaldaVio.ViewModels
         public string servizi_sottotitolo_1 { get; set; }
         public string servizi_sottotitolo_2 { get; set; }
         public string servizi_telefono { get; set; }
-        public string servizi_email { get; set; }
+        public string servizi_mail { get; set; }
         public string servizi_url { get; set; }
         public string servizi_foto { get; set; }
         public int servizi_tipo { get; set; }

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Linq;
 using CYTERIA.NavigationSystem;
 using CYTERIA;
-using CYTERIA.Look;
 using CYTERIA.Rx;
 using CaldaVio.DL;
 

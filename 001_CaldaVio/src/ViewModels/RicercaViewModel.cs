@@ -1,7 +1,6 @@
 using CYTERIA.NavigationSystem;
 using CYTERIA;
 using CYTERIA.Rx;
-using CYTERIA.Look;
 
 namespace CaldaVio.ViewModels
 {
