@@ -168,8 +168,8 @@ namespace Device
 			sb.Append (indent).Append (AppResources.Name ("id", v.Id) ?? "-").Append (' ').Append (v.GetType ().Name);
 			if (v is TextView tv && tv.Text != "")
 				sb.Append (" \"").Append (tv.Text).Append ('"');
-			if (v is ImageView iv && iv.Drawable?.Name != null)
-				sb.Append (" image:").Append (iv.Drawable.Name);
+			if (v is ImageView iv && iv.Drawable != null)
+				sb.Append (" image:").Append (iv.Drawable.Name ?? iv.Drawable.IntrinsicWidth + "x" + iv.Drawable.IntrinsicHeight);
 			if (v.Left != 0)
 				sb.Append (" left=").Append (v.Left);
 			sb.AppendLine ();

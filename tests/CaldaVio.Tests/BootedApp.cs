@@ -47,6 +47,8 @@ namespace CaldaVio.Tests
 					Console.SetError (new Tee (Console.Error, s_app._log));
 					s_app.ServerUrl = StartServer (s_app.ContentDir);
 					s_app.Phone.Start (s_app.DataDir, new Dictionary<string, string> { { "SyretorUrl", s_app.ServerUrl + "/BFSGW/buckets.ashx" } });
+					// The screens read the content once the first sync has committed it.
+					s_app.WaitForLog (0, "Committed revision");
 				}
 				return s_app;
 			}

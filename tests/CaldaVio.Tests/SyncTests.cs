@@ -25,7 +25,7 @@ namespace CaldaVio.Tests
 		{
 			try {
 				using (var c = Container.Default.Resolve<AppDatabase> ().GetObjectsConnection ())
-					return c.Table<Offerte> ().ToList ().Select (o => o.language + ":" + o.offerta_titolo).ToArray ();
+					return c.Table<Offerte> ().ToList ().Select (o => o.language + ":" + o.offerta_titolo + ":" + o.offerta_descrizione).ToArray ();
 			} catch (Exception) {
 				return new string[0];
 			}
@@ -35,12 +35,12 @@ namespace CaldaVio.Tests
 		public void AppHoldsTheServersContentAndFollowsItsEdits ()
 		{
 			var app = BootedApp.Get ();
-			waitUntil (() => titles ().Contains ("it:Settimana al mare") && titles ().Contains ("en:Weekend by the sea"));
+			waitUntil (() => titles ().Contains ("it:Settimana al mare:Offerta a Rimini.") && titles ().Contains ("en:Weekend by the sea:Offer in Rimini."));
 			var file = Path.Combine (app.ContentDir, "adriacost.json");
-			File.WriteAllText (file, File.ReadAllText (file).Replace ("Spa e relax", "Spa e relax in inverno"));
+			File.WriteAllText (file, File.ReadAllText (file).Replace ("Offerta a Riccione.", "Offerta d'inverno a Riccione."));
 			app.Phone.Run ("pause");
 			app.Phone.Run ("resume");
-			waitUntil (() => titles ().Contains ("it:Spa e relax in inverno"));
+			waitUntil (() => titles ().Contains ("it:Spa e relax:Offerta d'inverno a Riccione."));
 			Assert.Equal (6, titles ().Length);
 		}
 	}

@@ -27,7 +27,10 @@ namespace CaldaVio.Screens
 	/// </summary>
 	public abstract class ListViewBaseActivity : BaseScreenActivityWithNavBar
 	{
-		protected FrameLayout container;
+		/// <summary>
+		/// The frame that holds the list and the no-result overlay: the frame's content host field.
+		/// </summary>
+		protected FrameLayout container { get { return eg; } set { eg = value; } }
 		protected ListView cellContainer;
 		protected TextView titolo;
 		protected Button back;
