@@ -1,6 +1,6 @@
 namespace CaldaVio
 {
-    using NavigationSystem;
+    using CYTERIA.NavigationSystem;
     using Android.App;
     using Android.OS;
     using Android.Widget;
@@ -9,7 +9,6 @@ namespace CaldaVio
     using System.Collections.Generic;
     using Android.Graphics;
     using System.Linq;
-    using Bootstrapper;
     using CaldaVio.Screens;
     using Android.Content.PM;
 
@@ -39,6 +38,11 @@ namespace CaldaVio
         public int QuestionarioState { get; set; }
 
         public CaldaVio.ViewModels.QuestionarioViewModel Model { get; set; }
+
+        /// <summary>
+        /// The screen's views.
+        /// </summary>
+        View View { get { return Window.DecorView; } }
 
         protected override View LoadView(Bundle bundle)
         { 
@@ -72,6 +76,8 @@ namespace CaldaVio
 
         protected void btPreqClicked(object sender, EventArgs args)
         {
+            // Each round counts its answers from zero.
+            Model.Reset();
             questFrame.RemoveAllViews();
             var questView = LayoutInflater.Inflate(Resource.Layout.QuestionarioQuest, questFrame);
 

@@ -1036,6 +1036,18 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			// aapt resource value: 0x7f0a005e
 			public const int tt_8 = 2131361886;
 			
+			// aapt resource value: 0x7f0a005f
+			public const int EtTextSize = 2131361887;
+			
+			// aapt resource value: 0x7f0a0060
+			public const int questDimLarge = 2131361888;
+			
+			// aapt resource value: 0x7f0a0061
+			public const int questDimMall = 2131361889;
+			
+			// aapt resource value: 0x7f0a0062
+			public const int txt_big_size = 2131361890;
+			
 			static Dimension()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -2014,6 +2026,9 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			
 			// aapt resource value: 0x7f020141
 			public const int nosearch = 2130837825;
+			
+			// aapt resource value: 0x7f020142
+			public const int no_result = 2130837826;
 			
 			static Drawable()
 			{
@@ -3117,6 +3132,111 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			// aapt resource value: 0x7f07016a
 			public const int txtDal = 2131165546;
 			
+			// aapt resource value: 0x7f07016b
+			public const int BtBack = 2131165547;
+			
+			// aapt resource value: 0x7f07016c
+			public const int BtDatePicker = 2131165548;
+			
+			// aapt resource value: 0x7f07016d
+			public const int Dpdate = 2131165549;
+			
+			// aapt resource value: 0x7f07016e
+			public const int LbDataPicker = 2131165550;
+			
+			// aapt resource value: 0x7f07016f
+			public const int LlRequestInfo = 2131165551;
+			
+			// aapt resource value: 0x7f070170
+			public const int Lldata = 2131165552;
+			
+			// aapt resource value: 0x7f070171
+			public const int alertButtonContainer = 2131165553;
+			
+			// aapt resource value: 0x7f070172
+			public const int alertCancelButton = 2131165554;
+			
+			// aapt resource value: 0x7f070173
+			public const int alertTitle = 2131165555;
+			
+			// aapt resource value: 0x7f070174
+			public const int bInvia = 2131165556;
+			
+			// aapt resource value: 0x7f070175
+			public const int quest_answer_1_button = 2131165557;
+			
+			// aapt resource value: 0x7f070176
+			public const int quest_answer_2_button = 2131165558;
+			
+			// aapt resource value: 0x7f070177
+			public const int quest_answer_3_button = 2131165559;
+			
+			// aapt resource value: 0x7f070178
+			public const int quest_answer_4_button = 2131165560;
+			
+			// aapt resource value: 0x7f070179
+			public const int quest_head_title_text = 2131165561;
+			
+			// aapt resource value: 0x7f07017a
+			public const int quest_question_text = 2131165562;
+			
+			// aapt resource value: 0x7f07017b
+			public const int quest_result_image1 = 2131165563;
+			
+			// aapt resource value: 0x7f07017c
+			public const int quest_result_text1 = 2131165564;
+			
+			// aapt resource value: 0x7f07017d
+			public const int quest_result_text2 = 2131165565;
+			
+			// aapt resource value: 0x7f07017e
+			public const int quest_scopri_button = 2131165566;
+			
+			// aapt resource value: 0x7f07017f
+			public const int quest_start_button = 2131165567;
+			
+			// aapt resource value: 0x7f070180
+			public const int signUpView = 2131165568;
+			
+			// aapt resource value: 0x7f070181
+			public const int tToggle = 2131165569;
+			
+			// aapt resource value: 0x7f070182
+			public const int tvSwitch = 2131165570;
+			
+			// aapt resource value: 0x7f070183
+			public const int txtAdulti = 2131165571;
+			
+			// aapt resource value: 0x7f070184
+			public const int txtArrivo = 2131165572;
+			
+			// aapt resource value: 0x7f070185
+			public const int txtB1 = 2131165573;
+			
+			// aapt resource value: 0x7f070186
+			public const int txtB2 = 2131165574;
+			
+			// aapt resource value: 0x7f070187
+			public const int txtB3 = 2131165575;
+			
+			// aapt resource value: 0x7f070188
+			public const int txtMil = 2131165576;
+			
+			// aapt resource value: 0x7f070189
+			public const int txtNome = 2131165577;
+			
+			// aapt resource value: 0x7f07018a
+			public const int txtPartenza = 2131165578;
+			
+			// aapt resource value: 0x7f07018b
+			public const int txtR = 2131165579;
+			
+			// aapt resource value: 0x7f07018c
+			public const int txtTel = 2131165580;
+			
+			// aapt resource value: 0x7f07018d
+			public const int txtTratt = 2131165581;
+			
 			static Id()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -3433,6 +3553,24 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			
 			// aapt resource value: 0x7f03005e
 			public const int ServiziHome = 2130903134;
+			
+			// aapt resource value: 0x7f03005f
+			public const int AlertDialog = 2130903135;
+			
+			// aapt resource value: 0x7f030060
+			public const int CommonScreenContentQuest = 2130903136;
+			
+			// aapt resource value: 0x7f030061
+			public const int QuestionarioQuest = 2130903137;
+			
+			// aapt resource value: 0x7f030062
+			public const int QuestionarioResult = 2130903138;
+			
+			// aapt resource value: 0x7f030063
+			public const int QuestionarioStart = 2130903139;
+			
+			// aapt resource value: 0x7f030064
+			public const int RequestInfoScreen = 2130903140;
 			
 			static Layout()
 			{

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
 
 using CaldaVio.Models;
 using CaldaVio.ViewModels;
@@ -26,7 +27,7 @@ namespace CaldaVio
 			// Mirrors the stored favourites into the bound property for this route. Disappear must
 			// detach it to stop the updates.
 			Favourite.Observe(FM.Where (fa => fa.NavigationKey == this.Route).Select(fa => fa.Added));
-			if (_offerta == null) {
+			if (_offerta.Value == null) {
 				if (NoData != null) NoData (this, new EventArgs ());
 			}
 			CYTERIA.Logging.Log.Info(this, "Offerta Model Fine Appear");
@@ -105,9 +106,8 @@ namespace CaldaVio
 			_offerta = new Lazy<Offerte> (()=>{
 				return DF.GetOfferta(OffertaID);
 			});
-			// Always true right after the assignment, so an offer without a title gets "OPS"
-			// through the ternary.
-			if (_offerta != null) {
+			// A missing offer, or one without a title, gets "OPS".
+			if (_offerta.Value != null) {
 				CYTERIA.Logging.Log.Info(this, "Offerta Model Concretize titolo");
 				this.Titolo = string.IsNullOrEmpty (this.Offerta.offerta_titolo) ? "OPS" : this.Offerta.offerta_titolo;
 			} else {
@@ -121,13 +121,13 @@ namespace CaldaVio
 			CYTERIA.Logging.Log.Info(this, "Offerta Model Fine Concretize");
 		}
 
-		public string ProdutctImage{ get {if (this._offerta != null) {if(!string.IsNullOrEmpty(this.Offerta.offerta_foto))
+		public string ProdutctImage{ get {if (this._offerta.Value != null) {if(!string.IsNullOrEmpty(this.Offerta.offerta_foto))
 							return this.Offerta.offerta_foto;
 						return null;
 					}
 					return null;
 				} }
-		public string Valida{ get {if (this._offerta != null)
+		public string Valida{ get {if (this._offerta.Value != null)
 						return string.Format (CYTERIA.Catalog.L ("ScadenzaValidita").ToUpper ()+" {0}", this.Offerta.offerta_fine.Value.ToString ("dd MMM yyyy", new System.Globalization.CultureInfo(CYTERIA.Catalog.L ("CultureInfo"))));
 					return null;
 				} }
@@ -150,7 +150,7 @@ namespace CaldaVio
 		public string RenderHTMLPage(){
 			string template = "schedaOfferta";
 
-			if (_offerta == null) {
+			if (_offerta.Value == null) {
 				template = "nodata";
 			}
 

@@ -98,6 +98,8 @@ namespace Android.App
 		public T FindViewById<T> (int id) where T : View => (T)FindViewById (id);
 
 		public virtual void OnWindowFocusChanged (bool hasFocus) { }
+		Views.Window _window;
+		public Views.Window Window => _window ?? (_window = new Views.Window (this));
 		public Context BaseContext => this;
 
 		public void RunOnUiThread (Action action)
@@ -253,6 +255,11 @@ namespace Android.App
 
 		public event EventHandler DismissEvent;
 
+		public void SetTitle (string title) => Title = title;
+		public void SetMessage (string message) => Message = message;
+		public void SetIcon (int iconId) { }
+		public void SetButton (string text, EventHandler<DialogClickEventArgs> handler) => Choices.Add ((text, handler, -1));
+
 		public void Show ()
 		{
 			if (!Open.Contains (this))
@@ -289,6 +296,7 @@ namespace Android.App
 					_dialog.Choices.Add ((items [i], handler, i));
 				return this;
 			}
+			public Builder SetIcon (int iconId) => this;
 			public AlertDialog Create () => _dialog;
 			public AlertDialog Show ()
 			{

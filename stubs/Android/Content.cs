@@ -20,8 +20,9 @@ namespace Android.Content
 
 		public virtual Res.AssetManager Assets => Res.AssetManager.Instance;
 		public virtual Res.Resources Resources => Res.Resources.Instance;
-		public virtual Java.IO.File CacheDir => new Java.IO.File (Path.Combine (App.AppProcess.DataDir, "cache"));
-		public virtual Java.IO.File FilesDir => new Java.IO.File (Path.Combine (App.AppProcess.DataDir, "files"));
+		public virtual Java.IO.File CacheDir => dir ("cache");
+		public virtual Java.IO.File FilesDir => dir ("files");
+		static Java.IO.File dir (string name) => new Java.IO.File (Directory.CreateDirectory (Path.Combine (App.AppProcess.DataDir, name)).FullName);
 		public virtual string PackageName => App.AppProcess.PackageName;
 		public virtual Context ApplicationContext => App.Application.Context;
 
@@ -55,6 +56,11 @@ namespace Android.Content
 
 	public class ComponentName : Java.Lang.Object { }
 
+	public class ActivityNotFoundException : Exception
+	{
+		public ActivityNotFoundException (string message) : base (message) { }
+	}
+
 	public class ContextWrapper : Context { }
 
 	[Flags]
@@ -72,6 +78,9 @@ namespace Android.Content
 		public const string ActionView = "android.intent.action.VIEW";
 		public const string ActionSend = "android.intent.action.SEND";
 		public const string ActionMain = "android.intent.action.MAIN";
+		public const string ExtraEmail = "android.intent.extra.EMAIL";
+		public const string ExtraSubject = "android.intent.extra.SUBJECT";
+		public const string ExtraText = "android.intent.extra.TEXT";
 
 		public Intent () { }
 		public Intent (string action) { Action = action; }

@@ -17,6 +17,7 @@ namespace Android.Graphics
 		public static Color White => new Color (255, 255, 255);
 		public static Color Black => new Color (0, 0, 0);
 		public static Color Gray => new Color (136, 136, 136);
+		public static Color Rgb (int red, int green, int blue) => new Color (red, green, blue);
 		public static Color Transparent => new Color (0, 0, 0, 0);
 		public override string ToString () => string.Format ("#{0:x2}{1:x2}{2:x2}{3:x2}", A, R, G, B);
 	}

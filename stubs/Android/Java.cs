@@ -57,8 +57,19 @@ namespace Java.IO
 {
 	public class File : Java.Lang.Object
 	{
-		public File (string path) { AbsolutePath = System.IO.Path.GetFullPath (path); System.IO.Directory.CreateDirectory (AbsolutePath); }
+		public File (string path) { AbsolutePath = System.IO.Path.GetFullPath (path); }
 		public string AbsolutePath { get; }
 		public string Path => AbsolutePath;
+		public Java.Net.URL ToURL () => new Java.Net.URL ("file:" + AbsolutePath);
+	}
+}
+
+namespace Java.Net
+{
+	public class URL : Java.Lang.Object
+	{
+		readonly string _spec;
+		public URL (string spec) { _spec = spec; }
+		public override string ToString () => _spec;
 	}
 }

@@ -9,6 +9,7 @@ namespace Android.OS
 	{
 		static Looper s_main;
 		public static Looper MainLooper => s_main ?? (s_main = new Looper ());
+		public static Looper MyLooper () => MainLooper.IsCurrentThread ? MainLooper : null;
 
 		readonly object _lock = new object ();
 		readonly List<(long due, long seq, Action action)> _queue = new List<(long, long, Action)> ();

@@ -117,6 +117,8 @@ namespace Android.Views
 		public int MeasuredWidth => Width;
 
 		public virtual void Invalidate () { }
+		public bool RequestFocus () => true;
+		public void ClearAnimation () => Animation = null;
 		public void RequestLayout () { }
 	}
 
@@ -385,8 +387,11 @@ namespace Android.Views.InputMethods
 	public enum HideSoftInputFlags { None = 0 }
 
 	/// <summary>The phone has no soft keyboard on screen: hiding it does nothing.</summary>
+	public enum ShowFlags { Implicit = 1, Forced = 2 }
+
 	public class InputMethodManager : Java.Lang.Object
 	{
+		public bool ShowSoftInput (View view, ShowFlags flags) => true;
 		public bool HideSoftInputFromWindow (IBinder windowToken, HideSoftInputFlags flags) => true;
 	}
 }

@@ -24,6 +24,7 @@ namespace Android.Widget
 		public LinearLayout (Context context) : base (context) { }
 		public LinearLayout (Context context, Util.IAttributeSet attrs) : base (context, attrs) { }
 		public Orientation Orientation { get; set; }
+		public float WeightSum { get; set; }
 
 		public new class LayoutParams : MarginLayoutParams
 		{
@@ -85,6 +86,24 @@ namespace Android.Widget
 		public EditText (Context context) : base (context) { }
 		public EditText (Context context, Util.IAttributeSet attrs) : base (context, attrs) { }
 		public Views.InputMethods.ImeAction ImeOptions { get; set; }
+	}
+
+	/// <summary>A switch: a tap turns it over; its text is TextOn or TextOff.</summary>
+	public class ToggleButton : Button
+	{
+		bool _checked;
+		public ToggleButton (Context context) : base (context) { Click += (s, e) => Checked = !Checked; }
+		public ToggleButton (Context context, Util.IAttributeSet attrs) : this (context) { }
+		public string TextOn { get; set; }
+		public string TextOff { get; set; }
+		public bool Checked
+		{
+			get => _checked;
+			set {
+				_checked = value;
+				Text = (value ? TextOn : TextOff) ?? "";
+			}
+		}
 	}
 
 	public class DatePicker : FrameLayout

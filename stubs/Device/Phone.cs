@@ -112,6 +112,13 @@ namespace Device
 				var ll = parts [1..].SelectMany (p => p.Split (' ', StringSplitOptions.RemoveEmptyEntries)).Select (p => double.Parse (p, System.Globalization.CultureInfo.InvariantCulture)).ToArray ();
 				Xamarin.Geolocation.Geolocator.Fix (ll [0], ll [1]);
 				break;
+			case "link":
+				ui (() => {
+					var web = webView (AppProcess.Top?.ContentView) ?? throw new ArgumentException ("no web page on the screen");
+					web.FollowLink (line.Trim ().Substring (5).Trim ());
+					return 0;
+				});
+				break;
 			case "dialog":
 				ui (() => {
 					AlertDialog.Open.Last ().Press (int.Parse (parts [1]));
@@ -143,10 +150,19 @@ namespace Device
 			return result;
 		}
 
-		/// <summary>The top screen: its open dialog, or its views as a tree, each as  id Type "text".</summary>
+		static int s_externalShown;
+
+		/// <summary>The top screen: another app opened since the last look, its open dialog, and its views as a tree, each as  id Type "text".</summary>
 		public static string Screen ()
 		{
 			var sb = new StringBuilder ();
+			for (; s_externalShown < AppProcess.ExternalIntents.Count; s_externalShown++) {
+				var i = AppProcess.ExternalIntents [s_externalShown];
+				sb.Append ("external app: ").Append (i.Action).Append (' ').Append (i.Data).Append (' ').Append (i.Type);
+				foreach (var k in i.Extras.KeySet ())
+					sb.Append (' ').Append (k).Append ('=').Append (i.Extras.Get (k) is string[] a ? string.Join (",", a) : i.Extras.Get (k));
+				sb.AppendLine ();
+			}
 			var top = AppProcess.Top;
 			sb.AppendLine ("activity " + (top == null ? "-" : top.GetType ().FullName));
 			var dialog = AlertDialog.Open.LastOrDefault ();
@@ -160,6 +176,17 @@ namespace Device
 			return sb.ToString ();
 		}
 
+		static Android.Webkit.WebView webView (View v)
+		{
+			if (v is Android.Webkit.WebView w)
+				return v.Visibility == ViewStates.Visible ? w : null;
+			if (v is ViewGroup g)
+				for (int i = 0; i < g.ChildCount; i++)
+					if (webView (g.GetChildAt (i)) is Android.Webkit.WebView found)
+						return found;
+			return null;
+		}
+
 		static void dump (StringBuilder sb, View v, int depth)
 		{
 			if (v.Visibility != ViewStates.Visible)
@@ -168,8 +195,12 @@ namespace Device
 			sb.Append (indent).Append (AppResources.Name ("id", v.Id) ?? "-").Append (' ').Append (v.GetType ().Name);
 			if (v is TextView tv && tv.Text != "")
 				sb.Append (" \"").Append (tv.Text).Append ('"');
+			else if (v is TextView th && !string.IsNullOrEmpty (th.Hint))
+				sb.Append (" hint \"").Append (th.Hint).Append ('"');
 			if (v is ImageView iv && iv.Drawable != null)
 				sb.Append (" image:").Append (iv.Drawable.Name ?? iv.Drawable.IntrinsicWidth + "x" + iv.Drawable.IntrinsicHeight);
+			if (v is Android.Webkit.WebView wv)
+				sb.Append (" \"").Append (wv.Text).Append ('"');
 			if (v.Left != 0)
 				sb.Append (" left=").Append (v.Left);
 			sb.AppendLine ();

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Android.App;
 using CYTERIA.NavigationSystem;
-using CYTERIA.Essentials.PCL;
 using CaldaVio;
 using CYTERIA;
 using Android.Content;

@@ -12,7 +12,6 @@ using Android.OS;
 using Android.Views;
 using CYTERIA.NavigationSystem;
 using CaldaVio.ViewModels;
-using CaldaVio.Components.Messages;
 
 
 namespace CaldaVio.Screens

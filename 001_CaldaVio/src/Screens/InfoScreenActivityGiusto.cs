@@ -2,7 +2,6 @@ using CYTERIA.NavigationSystem;
 using Android.App;
 using Android.Runtime;
 using CYTERIA;
-using CYTERIA.Essentials.PCL;
 using Android.Webkit;
 using Android.Graphics;
 using Android.OS;

@@ -6,17 +6,10 @@ using Android.Views;
 using Android.Widget;
 using CaldaVio.ViewModels;
 using Android.Net;
-using CYTERIA.Rx.Expression;
 using CYTERIA;
 using Android.Graphics;
-
-using Android.Accounts;
-using Android.Database;
-using Android.Provider;
 using Android.Webkit;
 using CYTERIA.NavigationSystem;
-using CYTERIA.Components.Shared.Messages;
-using CaldaVio.Components.Messages;
 
 namespace CaldaVio.Screens
 {

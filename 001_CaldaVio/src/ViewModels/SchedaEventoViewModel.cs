@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
 
 using CaldaVio.Models;
 
@@ -25,7 +26,7 @@ namespace CaldaVio.ViewModels
 			// Pushes only the favourite changes whose key matches this page's route into the bound
 			// property. Disappear detaches it again.
 			this.Favourite.Observe(FM.Where (fa => fa.NavigationKey == this.Route).Select(fa => fa.Added));
-			if (_evento == null) {
+			if (_evento.Value == null) {
 				if (NoData != null) NoData (this, new EventArgs ());
 			}
 		}
@@ -101,9 +102,8 @@ namespace CaldaVio.ViewModels
 			_evento = new Lazy<EventiAdria> (()=>{
 				return DF.GetEvento(EventoID);
 			});
-			// _evento was just assigned, so the else branch is never taken. An event without a
-			// title shows "OPS".
-			if (_evento != null) {
+			// A missing event, or one without a title, shows "OPS".
+			if (_evento.Value != null) {
 				this.Titolo = string.IsNullOrEmpty (this.Evento.evento_titolo) ? "OPS" : this.Evento.evento_titolo;
 			} else {
 				this.Titolo = "OPS";
@@ -115,7 +115,7 @@ namespace CaldaVio.ViewModels
 			base.Concretize ();
 		}
 
-		public string ProdutctImage{ get {if (this._evento != null) {if(!string.IsNullOrEmpty(this.Evento.evento_foto))
+		public string ProdutctImage{ get {if (this._evento.Value != null) {if(!string.IsNullOrEmpty(this.Evento.evento_foto))
 							return this.Evento.evento_foto;
 						return null;
 					}
@@ -136,9 +136,8 @@ namespace CaldaVio.ViewModels
 		public string RenderHTMLPage(){
 			string template = "schedaEvento";
 
-			// Only a null _evento selects the nodata template, and that happens only before
-			// Concretize.
-			if (_evento == null) {
+			// A missing event selects the nodata template.
+			if (_evento.Value == null) {
 				template = "nodata";
 			}
 
