@@ -20,6 +20,9 @@ namespace CaldaVio
 		{
 			// Bootstrap always hands off to the loader route; the new-task and clear-task flags
 			// leave the loader as the only activity in the task.
+			// Registers for push, and hands on the notification whose tap opened the app.
+			container.Resolve<AL.PushNotificationService> ().Initialize (this);
+
 			Intent guards = this.IntentForRouteToActivity (this, "/loader");
 			guards.SetFlags (ActivityFlags.NewTask | ActivityFlags.ClearTask);
 

@@ -2030,6 +2030,9 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			// aapt resource value: 0x7f020142
 			public const int no_result = 2130837826;
 			
+			// aapt resource value: 0x7f020143
+			public const int ForNotification = 2130837827;
+			
 			static Drawable()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

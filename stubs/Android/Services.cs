@@ -153,7 +153,12 @@ namespace Android.App
 		static void gcm (Intent intent)
 		{
 			if (intent.Action == "com.google.android.c2dm.intent.REGISTER") {
-				GcmRegistrationId = GcmRegistrationId ?? "gcm-" + Guid.NewGuid ().ToString ("N");
+				// The phone keeps the app's registration id for as long as the app is installed.
+				var file = System.IO.Path.Combine (DataDir, "gcm_registration_id");
+				if (GcmRegistrationId == null && System.IO.File.Exists (file))
+					GcmRegistrationId = System.IO.File.ReadAllText (file);
+				if (GcmRegistrationId == null)
+					System.IO.File.WriteAllText (file, GcmRegistrationId = "gcm-" + Guid.NewGuid ().ToString ("N"));
 				var reply = new Intent ("com.google.android.c2dm.intent.REGISTRATION");
 				reply.PutExtra ("registration_id", GcmRegistrationId);
 				SendBroadcast (reply);

@@ -119,6 +119,15 @@ namespace Device
 					return 0;
 				});
 				break;
+			case "push":
+				AppProcess.Push (line.Trim ().Substring (4).Trim ());
+				break;
+			case "notification":
+				ui (() => {
+					NotificationManager.Tap (int.Parse (parts [1]));
+					return 0;
+				});
+				break;
 			case "dialog":
 				ui (() => {
 					AlertDialog.Open.Last ().Press (int.Parse (parts [1]));
@@ -165,6 +174,9 @@ namespace Device
 			}
 			var top = AppProcess.Top;
 			sb.AppendLine ("activity " + (top == null ? "-" : top.GetType ().FullName));
+			lock (NotificationManager.Shown)
+				for (int n = 0; n < NotificationManager.Shown.Count; n++)
+					sb.AppendLine ("notification " + n + " \"" + NotificationManager.Shown [n].notification.Title + "\" \"" + NotificationManager.Shown [n].notification.Text + "\"");
 			var dialog = AlertDialog.Open.LastOrDefault ();
 			if (dialog != null) {
 				sb.AppendLine ("dialog \"" + dialog.Title + "\" \"" + dialog.Message + "\"");

@@ -1,10 +1,11 @@
-// Replacement servers on 127.0.0.1: the sync buckets at /BFSGW/buckets.ashx/{bucket}, and blank
-// placeholder images at /img/... Run: dotnet run --project stubs/Server -- --urls http://127.0.0.1:5080
+// Replacement servers on 127.0.0.1: the sync buckets at /BFSGW/buckets.ashx/{bucket}, blank placeholder
+// images at /img/..., and the push registration at /api/api.ashx/json/syncreply/AndroidDeviceRegistration. Run: dotnet run --project stubs/Server -- --urls http://127.0.0.1:5080
 using System;
 using System.IO;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
 namespace Server
@@ -18,6 +19,7 @@ namespace Server
 		{
 			var builder = WebApplication.CreateBuilder (args);
 			builder.Logging.ClearProviders ();
+			builder.Services.AddSingleton (new Push (Path.Combine (AppContext.BaseDirectory, "push-keys.json")));
 			var app = builder.Build ();
 			var contentIndex = Array.IndexOf (args, "--content");
 			var buckets = new Buckets (contentIndex >= 0 ? args [contentIndex + 1] : Path.Combine (AppContext.BaseDirectory, "content")) {
@@ -38,6 +40,12 @@ namespace Server
 			app.MapMethods ("/BFSGW/buckets.ashx/{name}/{revision:int}", new[] { "GET", "POST" },
 				ctx => bucket (ctx, (string)ctx.Request.RouteValues ["name"], int.Parse ((string)ctx.Request.RouteValues ["revision"])));
 			app.MapGet ("/img/{**path}", () => Results.Bytes (BlankPng, "image/png"));
+			var push = app.Services.GetRequiredService<Push> ();
+			app.MapPost ("/api/api.ashx/json/syncreply/AndroidDeviceRegistration", async ctx => {
+				var reply = push.Register (await new StreamReader (ctx.Request.Body).ReadToEndAsync ());
+				ctx.Response.ContentType = "application/json";
+				await ctx.Response.WriteAsync (reply.ToJsonString ());
+			});
 			return app;
 		}
 

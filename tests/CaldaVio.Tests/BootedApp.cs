@@ -20,6 +20,7 @@ namespace CaldaVio.Tests
 		/// <summary>The replacement server's content, a copy that tests may edit.</summary>
 		public string ContentDir { get; } = NewDir ();
 		public string ServerUrl { get; private set; }
+		public Server.Push PushServer { get; private set; }
 		readonly StringBuilder _log = new StringBuilder ();
 
 		public static string NewDir ()
@@ -30,11 +31,14 @@ namespace CaldaVio.Tests
 		}
 
 		/// <summary>A replacement server on a free loopback port serving a copy of the content; returns its address.</summary>
-		public static string StartServer (string contentDir, params string[] args)
+		public static string StartServer (string contentDir, params string[] args) => StartServer (contentDir, out _, args);
+
+		public static string StartServer (string contentDir, out Server.Push push, params string[] args)
 		{
 			foreach (var f in Directory.GetFiles (Path.Combine (AppContext.BaseDirectory, "content")))
 				File.Copy (f, Path.Combine (contentDir, Path.GetFileName (f)), true);
 			var server = Server.Program.Build (new[] { "--urls", "http://127.0.0.1:0", "--content", contentDir }.Concat (args).ToArray ());
+			push = (Server.Push)server.Services.GetService (typeof(Server.Push));
 			server.StartAsync ().Wait ();
 			return server.Urls.First ();
 		}
@@ -45,8 +49,13 @@ namespace CaldaVio.Tests
 				if (s_app == null) {
 					s_app = new BootedApp ();
 					Console.SetError (new Tee (Console.Error, s_app._log));
-					s_app.ServerUrl = StartServer (s_app.ContentDir);
-					s_app.Phone.Start (s_app.DataDir, new Dictionary<string, string> { { "SyretorUrl", s_app.ServerUrl + "/BFSGW/buckets.ashx" } });
+					Console.SetOut (new Tee (Console.Out, s_app._log));
+					s_app.ServerUrl = StartServer (s_app.ContentDir, out var push);
+					s_app.PushServer = push;
+					s_app.Phone.Start (s_app.DataDir, new Dictionary<string, string> {
+						{ "SyretorUrl", s_app.ServerUrl + "/BFSGW/buckets.ashx" },
+						{ "PushServiceUrl", s_app.ServerUrl + "/api/api.ashx/" }
+					});
 					// The screens read the content once the first sync has committed it.
 					s_app.WaitForLog (0, "Committed revision");
 				}

@@ -1,14 +1,12 @@
 using System;
 using Android.App;
-using Android.Media;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Android.Util;
 
 
-using GaldeTix.Services;
-using GaldeTix.Push;
+using static GaldeTix.Push;
 using GaldeTix;
 using CYTERIA.NavigationSystem;
 using Android.Runtime;
@@ -29,6 +27,10 @@ namespace CaldaVio.AL
 		/// </summary>
 		public void Initialize (Activity fromActivity)
 		{
+			// The push server's address comes from the settings, the built-in one by default.
+			var url = Container.Default.Resolve<CYTERIA.IAppSettings>().ReadSetting("PushServiceUrl");
+			if (!string.IsNullOrEmpty(url))
+				CYTERIANotificationCenter.Default._url = url;
 			// The language code is fixed at registration, so a later language change does not
 			// reach the notification service until this runs again.
 			CYTERIANotificationCenter.Default.Initialize (fromActivity, "YOUR_APP_ID", Container.Default.Resolve<CYTERIA.ILanguageManager>().GetLangCode(), "YOUR_NOTIFICATIONS_KEY", "YOUR_NOTIFICATIONS_KEY");

@@ -76,6 +76,8 @@ namespace CaldaVio.ViewModels
             if (!String.IsNullOrEmpty(this.language))
             {
                 this.Lang.SetLanguageCode(this.language);
+                // The push registration carries the language, so it is made again in the new one.
+                this.Container.Resolve<AL.PushNotificationService>().Initialize(this.Container.Resolve<ICurrentTopActivityService>().Activity);
             }
         }
 
