@@ -20,6 +20,7 @@ namespace CaldaVio.Screens
 	[Activity]
 	[Android.Runtime.Preserve(AllMembers = true)]
 	[NSRoute("/home/tel/(?<Value>.*)$",true)]
+	[NSRoute("/home/mailto/(?<Value>.*)$",true)]
 	public class TelScreenActivity : IModelLoadedListener,IView
 	{
 		public TelScreenActivity()
