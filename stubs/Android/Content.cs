@@ -106,25 +106,21 @@ namespace Android.Content
 		public Intent PutExtra (string name, int value) { Extras.Put (name, value); return this; }
 		public Intent PutExtra (string name, bool value) { Extras.Put (name, value); return this; }
 		public Intent PutExtra (string name, Java.Lang.Object value) { Extras.Put (name, value); return this; }
-		public Intent PutExtras (OS.Bundle extras) { foreach (var k in extras.KeySet ().ToList ()) Extras.Put (k, extras.Get (k)); return this; }
 		public bool HasExtra (string name) => Extras.ContainsKey (name);
 		public string GetStringExtra (string name) => Extras.Get (name) as string;
 		public string[] GetStringArrayExtra (string name) => Extras.Get (name) as string[];
 		public int GetIntExtra (string name, int defaultValue) => Extras.Get (name) is int i ? i : defaultValue;
-		public bool GetBooleanExtra (string name, bool defaultValue) => Extras.Get (name) is bool b ? b : defaultValue;
 	}
 
 	public interface ISharedPreferences
 	{
 		string GetString (string key, string defValue);
-		bool Contains (string key);
 		ISharedPreferencesEditor Edit ();
 	}
 
 	public interface ISharedPreferencesEditor : IDisposable
 	{
 		ISharedPreferencesEditor PutString (string key, string value);
-		ISharedPreferencesEditor Remove (string key);
 		bool Commit ();
 		void Apply ();
 	}
@@ -155,7 +151,6 @@ namespace Android.Content
 		}
 
 		public string GetString (string key, string defValue) => Read ().TryGetValue (key, out var v) ? v : defValue;
-		public bool Contains (string key) => Read ().ContainsKey (key);
 		public ISharedPreferencesEditor Edit () => new Editor (this);
 
 		sealed class Editor : ISharedPreferencesEditor
@@ -164,7 +159,6 @@ namespace Android.Content
 			readonly List<Action<Dictionary<string, string>>> _changes = new List<Action<Dictionary<string, string>>> ();
 			public Editor (SharedPreferences prefs) { _prefs = prefs; }
 			public ISharedPreferencesEditor PutString (string key, string value) { _changes.Add (d => d [key] = value); return this; }
-			public ISharedPreferencesEditor Remove (string key) { _changes.Add (d => d.Remove (key)); return this; }
 			public bool Commit ()
 			{
 				lock (s_lock) {

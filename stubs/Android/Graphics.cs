@@ -27,7 +27,6 @@ namespace Android.Graphics
 	public class Typeface : Java.Lang.Object
 	{
 		public string Name { get; private set; }
-		public static Typeface Default { get; } = new Typeface { Name = "default" };
 		public static Typeface Create (string familyName, TypefaceStyle style) => new Typeface { Name = familyName + (style == TypefaceStyle.Normal ? "" : "-" + style.ToString ().ToLowerInvariant ()) };
 		public static Typeface DefaultBold { get; } = new Typeface { Name = "default-bold" };
 		public static Typeface CreateFromAsset (Content.Res.AssetManager mgr, string path)
@@ -102,7 +101,6 @@ namespace Android.Graphics
 		}
 		public static Bitmap DecodeFile (string path) => DecodeFile (path, null);
 		public static Bitmap DecodeFile (string path, Options o) => File.Exists (path) ? decode (File.ReadAllBytes (path), o) : null;
-		public static Bitmap DecodeByteArray (byte[] data, int offset, int length) => decode (data [offset..(offset + length)], null);
 	}
 }
 
@@ -127,12 +125,6 @@ namespace Android.Graphics.Drawables
 		public Bitmap Bitmap { get; }
 		public override int IntrinsicWidth => Bitmap?.Width ?? -1;
 		public override int IntrinsicHeight => Bitmap?.Height ?? -1;
-	}
-
-	public class ColorDrawable : Drawable
-	{
-		public ColorDrawable (Color color) { Color = color; }
-		public Color Color { get; }
 	}
 }
 

@@ -106,7 +106,6 @@ namespace Android.OS
 	public class Handler : Java.Lang.Object
 	{
 		public Handler () { }
-		public Handler (Looper looper) { }
 		public bool Post (Action action) { Looper.MainLooper.Post (action); return true; }
 		public bool PostDelayed (Action action, long delayMillis) { Looper.MainLooper.Post (action, delayMillis); return true; }
 	}
@@ -115,15 +114,10 @@ namespace Android.OS
 	{
 		readonly Dictionary<string, object> _values = new Dictionary<string, object> ();
 		public Bundle () { }
-		public Bundle (Bundle other) { foreach (var kv in other._values) _values [kv.Key] = kv.Value; }
 		public ICollection<string> KeySet () => _values.Keys;
 		public bool ContainsKey (string key) => _values.ContainsKey (key);
 		public object Get (string key) => _values.TryGetValue (key, out var v) ? v : null;
 		public void Put (string key, object value) => _values [key] = value;
-		public void PutString (string key, string value) => Put (key, value);
-		public void PutInt (string key, int value) => Put (key, value);
 		public string GetString (string key) => Get (key) as string;
-		public int GetInt (string key, int defaultValue = 0) => Get (key) is int i ? i : defaultValue;
-		public void Remove (string key) => _values.Remove (key);
 	}
 }

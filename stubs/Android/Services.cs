@@ -97,12 +97,6 @@ namespace Android.App
 			Util.Log.Info ("NotificationManager", "notify " + id + " \"" + notification.Title + "\" \"" + notification.Text + "\"");
 		}
 
-		public void Cancel (int id)
-		{
-			lock (Shown)
-				Shown.RemoveAll (n => n.id == id);
-		}
-
 		/// <summary>A tap on notification N: its intent is sent, and an auto-cancel one goes.</summary>
 		public static void Tap (int index)
 		{

@@ -80,7 +80,6 @@ namespace Android.Views
 		public void SetMinimumHeight (int minHeight) => MinimumHeight = minHeight;
 		public virtual void SetBackgroundColor (Graphics.Color color) { }
 		public void SetBackgroundResource (int resid) => Background = Context.Resources.GetDrawable (resid);
-		public void SetBackgroundDrawable (Graphics.Drawables.Drawable d) => Background = d;
 
 		/// <summary>The deepest view at this point that takes clicks, as a finger on the screen reaches it.</summary>
 		public View ClickTarget ()
@@ -114,7 +113,6 @@ namespace Android.Views
 		/// <summary>Nothing is laid out: a view measures as its layout size.</summary>
 		public void Measure (int widthMeasureSpec, int heightMeasureSpec) { }
 		public int MeasuredHeight => Height;
-		public int MeasuredWidth => Width;
 
 		public virtual void Invalidate () { }
 		public bool RequestFocus () => true;
@@ -200,8 +198,6 @@ namespace Android.Views
 		readonly Context _context;
 
 		public LayoutInflater (Context context) { _context = context; }
-
-		public static LayoutInflater From (Context context) => new LayoutInflater (context);
 
 		public View Inflate (int resource, ViewGroup root) => Inflate (resource, root, root != null);
 

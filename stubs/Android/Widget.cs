@@ -69,10 +69,8 @@ namespace Android.Widget
 		public void SetTextColor (Graphics.Color color) => TextColor = color;
 		public void SetTypeface (Graphics.Typeface tf, Graphics.TypefaceStyle style) => Typeface = tf;
 		public void SetTextSize (Util.ComplexUnitType unit, float size) => TextSize = size;
-		public void SetText (string text) => Text = text;
 		public int MaxLines { get; private set; }
 		public void SetMaxLines (int maxlines) => MaxLines = maxlines;
-		public Graphics.Color CurrentTextColor => TextColor;
 	}
 
 	public class Button : TextView
@@ -111,7 +109,6 @@ namespace Android.Widget
 		public DatePicker (Context context) : base (context) { }
 		public DatePicker (Context context, Util.IAttributeSet attrs) : base (context, attrs) { }
 		public DateTime DateTime { get; set; } = DateTime.Today;
-		public void UpdateDate (int year, int month, int dayOfMonth) => DateTime = new DateTime (year, month + 1, dayOfMonth);
 	}
 
 	public class ImageView : View
@@ -121,7 +118,6 @@ namespace Android.Widget
 		public Graphics.Drawables.Drawable Drawable { get; private set; }
 		public void SetImageDrawable (Graphics.Drawables.Drawable drawable) => Drawable = drawable;
 		public void SetImageResource (int resId) => Drawable = Context.Resources.GetDrawable (resId);
-		public void SetImageBitmap (Graphics.Bitmap bm) => Drawable = bm == null ? null : new Graphics.Drawables.BitmapDrawable (bm);
 		public ScaleType CurrentScaleType { get; private set; }
 		public void SetScaleType (ScaleType scaleType) => CurrentScaleType = scaleType;
 
