@@ -104,13 +104,13 @@ namespace CaldaVio.Tests
 		{
 			_app.Open ("/offerte", "\"Mosaici e musei\"");
 			_app.Phone.Run ("tap btDove");
-			tapRow ("locList", "RAVENNA");
+			tapRow ("locList", "PROVINCIA DI RAVENNA");
 			_app.Phone.Run ("tap btVisualQuiT");
 			var screen = _app.Phone.WaitFor ("btDove");
 			Assert.Contains ("\"Mosaici e musei\"", screen);
 			Assert.Equal (1, count (screen, "lcil_titolo"));
 			_app.Phone.Run ("tap btDove");
-			tapRow ("locList", "RAVENNA");
+			tapRow ("locList", "PROVINCIA DI RAVENNA");
 			tapRow ("locList", "CERVIA");
 			_app.Phone.Run ("tap btVisualQuiT");
 			Assert.Contains ("image:nosearch", _app.Phone.WaitFor ("\"NESSUN RISULTATO\""));
