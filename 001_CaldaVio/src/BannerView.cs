@@ -25,6 +25,7 @@ namespace CaldaVio
 		ImageAdapter _imageAdapter;
 		List<BannerLink> _images;
 		public Timer timerBanner;
+		bool _disposed;
 
 		Context _ctx;
 
@@ -59,6 +60,8 @@ namespace CaldaVio
 		public async void LoadBanner ()
 		{
 			var imgs = await App.BannerManager.LoadBannersAsync ();
+			// A view disposed while the banners load builds no pages and starts no timer.
+			if (_disposed) return;
 			// If any banner is "horizontal", every entry becomes an ImageLink; otherwise all
 			// become BannerSimple.
 			bool isSimple = true;
@@ -73,6 +76,7 @@ namespace CaldaVio
 			// arrived.
 			foreach (var b in imgs) {
 				var d = await GetDrawableByURL (b.Url);
+				if (_disposed) return;
 				BannerLink bannerlink = isSimple ? new BannerSimple ()  : new ImageLink () ;
 				bannerlink.BannerImage = d;
 				bannerlink.URL = b.Link;
@@ -91,6 +95,7 @@ namespace CaldaVio
 
 
 		protected override void Dispose (bool disposing){
+			_disposed = true;
 			if (timerBanner != null) {
 				timerBanner.Stop ();
 				timerBanner.Dispose ();

@@ -194,11 +194,12 @@ namespace CaldaVio
 		}
 		
 		/// <summary>
-		/// Sets the other cell's image from this cell's state but leaves its isChecked unchanged.
-		/// The model loop in cellClick keeps the data consistent.
+		/// Sets the other cell's state and image from this cell's state; the model loop in
+		/// cellClick sets the data the same way.
 		/// </summary>
 		private void forcedCheckCell(FilterDoveCell cell) 
 		{
+			cell.isChecked = isChecked;
 			if (isChecked) {
 				cell.img.SetImageResource(Resource.Drawable.checkbox_rosso_small_unchecked);
 			} else {

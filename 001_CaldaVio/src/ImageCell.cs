@@ -33,7 +33,8 @@ namespace CaldaVio
 
             // A recycled cell's old image is removed first so only one image shows.
             this.RemoveAllViews();
-            // Handler is removed in Dispose before reuse, or taps would navigate several times.
+            // A recycled cell's handler is removed first, or taps would navigate several times.
+            this.Click -= BannerTouch;
             this.Click += BannerTouch;
             this.AddView(drw, param);
         }
@@ -96,9 +97,8 @@ namespace CaldaVio
         public override MultipageCellView GetPageAt(MultipageView mpv, int hpage, int index, MultipageCellView convertView, Android.Views.ViewGroup parent)
         {
             var v = convertView as ImageCell;
-            // Disposing a recycled cell detaches its click handler before SetImage attaches a new
-            // one.
-            if (v == null) { v = new ImageCell(mpv.Context); } else { v.Dispose(); }
+            // A recycled cell is reused as it is; SetImage replaces its image and click handler.
+            if (v == null) { v = new ImageCell(mpv.Context); }
 
             v.SetImage(_imgs[hpage], _urls[hpage]);
             return v;

@@ -3240,6 +3240,9 @@ Android.Runtime.ResourceIdManager.UpdateIdValues();
 			// aapt resource value: 0x7f07018d
 			public const int txtTratt = 2131165581;
 			
+			// aapt resource value: 0x7f07018e
+			public const int alertMessage = 2131165582;
+			
 			static Id()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

@@ -140,7 +140,7 @@ namespace CaldaVio
 			case "externmap":
 				// City, street and province are joined with spaces and escaped to make the
 				// external map query.
-				Nav.NavigateTo ("/home/externmap/" + Uri.EscapeUriString(string.Format("{0} {1} {2}",Offerta.consorzio_citta, Offerta.consorzio_indirizzo, Offerta.consorzio_provincia)));
+				Nav.NavigateTo ("/home/externmap/" + Uri.EscapeDataString(string.Format("{0} {1} {2}",Offerta.consorzio_citta, Offerta.consorzio_indirizzo, Offerta.consorzio_provincia)));
 				break;
 			}
 		} 

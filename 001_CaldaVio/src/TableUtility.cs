@@ -31,9 +31,8 @@ namespace CaldaVio
 
 			var p = listView.LayoutParameters;
 
-			// Dividers sit between rows, so there are Count-1 of them; an empty adapter gives
-			// minus one divider.
-			p.Height = totalHeight + (listView.DividerHeight * (listAdapter.Count - 1));
+			// Dividers sit between rows, so there are Count-1 of them, and none for an empty adapter.
+			p.Height = totalHeight + (listView.DividerHeight * System.Math.Max (0, listAdapter.Count - 1));
 			listView.LayoutParameters = p;
 			listView.RequestLayout();
 		}

@@ -61,6 +61,7 @@ namespace Android.Runtime
 		public static IntPtr FindClass (string classname) => IntPtr.Zero;
 		public static IntPtr GetFieldID (IntPtr jclass, string name, string sig) => IntPtr.Zero;
 		public static void SetField (IntPtr jobject, IntPtr jfieldID, IntPtr val) { }
+		public static void DeleteGlobalRef (IntPtr jobject) { }
 	}
 }
 
@@ -82,6 +83,7 @@ namespace Android.Widget
 	{
 		public Scroller (Content.Context context) { }
 		public Scroller (Content.Context context, Views.Animations.IInterpolator interpolator) { }
+		public Scroller (Content.Context context, Views.Animations.IInterpolator interpolator, bool flywheel) { }
 		public virtual void StartScroll (int startX, int startY, int dx, int dy, int duration) { }
 	}
 }

@@ -27,6 +27,12 @@ namespace CaldaVio.Tests
 			_app.Open ("/offerta/scheda/21", "Consorzio Riccione Hotels");
 			_app.Phone.Run ("tap SchedaBarFavourite");
 			Assert.DoesNotContain ("Spa e relax", _app.Open ("/favourites", "cell_container"));
+			// Back on the bar still closes the page after the app was in the background.
+			_app.Open ("/offerta/scheda/21", "Consorzio Riccione Hotels");
+			_app.Phone.Run ("pause");
+			_app.Phone.Run ("resume");
+			_app.Phone.Run ("tap SchedaBarTitle");
+			Assert.DoesNotContain ("Consorzio Riccione Hotels", _app.Phone.Run ("screen"));
 		}
 
 		[Fact]
@@ -41,7 +47,7 @@ namespace CaldaVio.Tests
 			_app.Phone.Run ("link http://riccione-hotels.example");
 			Assert.Equal ("http://riccione-hotels.example", lastExternal (n + 2).Data.ToString ());
 			_app.Phone.Run ("link action:externmap");
-			Assert.Equal ("geo:0,0?q=Riccione%20Via%20del%20Mare%202%20RN", lastExternal (n + 3).Data.ToString ());
+			Assert.Equal ("geo:0,0?q=Riccione%20Via%20del%20Mare%202%20%26%204%20RN", lastExternal (n + 3).Data.ToString ());
 			_app.Phone.Run ("link navigate:/offerte/citta/Riccione");
 			var screen = _app.Phone.WaitFor ("lcil_titolo");
 			Assert.Contains ("\"Spa e relax\"", screen);
@@ -52,6 +58,7 @@ namespace CaldaVio.Tests
 		public void MissingOfferShowsNoData ()
 		{
 			Assert.Contains ("image:no_result", _app.Open ("/offerta/scheda/999", "\"NESSUN RISULTATO\""));
+			Assert.Contains ("image:no_result", _app.Open ("/eventi/scheda/999", "\"NESSUN RISULTATO\""));
 		}
 
 		[Fact]
@@ -95,6 +102,19 @@ namespace CaldaVio.Tests
 			Assert.Contains ("Data di arrivo 12/1/2027", text);
 			Assert.Contains ("Numero adulti 2", text);
 			Assert.Contains ("Trattamento Mezza pensione", text);
+		}
+
+		[Fact]
+		public void AChoiceShowsItsQuestionAndCancelLabelAndBackCancelsIt ()
+		{
+			_app.Open ("/scheda/info", "WebViewEx");
+			var choice = Android.OS.Looper.MainLooper.Invoke (() => CYTERIA.NavigationSystem.Container.Default.Resolve<CaldaVio.IAlertService> ().Ask ("Camere", "Quante camere?", "Chiudi", "1", "2"));
+			var screen = _app.Phone.WaitFor ("alertButtonContainer");
+			Assert.Contains ("\"Quante camere?\"", screen);
+			Assert.Contains ("alertCancelButton Button \"Chiudi\"", screen);
+			_app.Phone.Run ("back");
+			Assert.True (choice.Wait (5000));
+			Assert.Equal (-1, choice.Result);
 		}
 
 		[Fact]

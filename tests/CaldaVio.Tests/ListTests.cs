@@ -38,6 +38,20 @@ namespace CaldaVio.Tests
 			Assert.Contains ("\"Il " + day + "\"", screen);
 			Assert.Contains ("\"Notte Rosa\"", screen);
 			Assert.True (_app.WaitForLog (tapRow ("cellListViewContainer", "Notte Rosa"), "/eventi/scheda/42"));
+			// A range of one day lists the events of that day.
+			_app.Open ("/eventi", "\"Capodanno in piazza\"");
+			_app.Phone.Run ("tap btQui");
+			foreach (var field in new[] { "txtDal", "txtAl" }) {
+				_app.Phone.Run ("tap " + field);
+				_app.Phone.Run ("date datePicker " + DateTime.Today.AddDays (18).ToString ("yyyy-MM-dd"));
+				_app.Phone.Run ("tap btOK");
+			}
+			_app.Phone.Run ("tap btVisualizzaQ");
+			screen = _app.Phone.Run ("screen");
+			Assert.Contains ("\"Il " + day + "\"", screen);
+			Assert.DoesNotContain ("Notte Rosa", screen);
+			_app.Phone.Run ("tap btQui");
+			_app.Phone.Run ("tap btResetQ");
 		}
 
 		[Fact]
@@ -111,7 +125,9 @@ namespace CaldaVio.Tests
 			Assert.Equal (1, count (screen, "lcil_titolo"));
 			_app.Phone.Run ("tap btDove");
 			tapRow ("locList", "PROVINCIA DI RAVENNA");
-			tapRow ("locList", "CERVIA");
+			tapRow ("locList", "PROVINCIA DI RAVENNA");
+			// A town tapped after its province follows the province's new state.
+			tapRow ("locList", "RAVENNA");
 			_app.Phone.Run ("tap btVisualQuiT");
 			Assert.Contains ("image:nosearch", _app.Phone.WaitFor ("\"NESSUN RISULTATO\""));
 

@@ -114,12 +114,13 @@ namespace CaldaVio.AL
 
 			string[] buttons;
 
-			static public void Launch (Context ctx, string title, string[] buttons, Action<int> callback)
+			static public void Launch (Context ctx, string title, string message, string cancel, string[] buttons, Action<int> callback)
 			{
 				var intent = new Intent (ctx, typeof(AlertAdapter));
 				intent.PutExtra ("title", title);
 				intent.PutExtra ("buttons", buttons);
-				intent.PutExtra ("title", title);
+				intent.PutExtra ("message", message);
+				intent.PutExtra ("cancel", cancel);
 				// Each launch takes a fresh ticket, so callbacks are matched to their own dialog
 				// while several are open; the ticket travels in the Intent because the activity
 				// cannot receive the delegate.
@@ -139,6 +140,9 @@ namespace CaldaVio.AL
 				title.SetTextColor (Android.Graphics.Color.White);
 				title.Text = Intent.GetStringExtra ("title");
 				title.Typeface = Measures.GetTFSemiBold (this);
+				var message = view.FindViewById<TextView> (Resource.Id.alertMessage);
+				message.Text = Intent.GetStringExtra ("message");
+				message.Visibility = string.IsNullOrEmpty (message.Text) ? ViewStates.Gone : ViewStates.Visible;
 				var buttoncontainer = view.FindViewById<LinearLayout> (Resource.Id.alertButtonContainer);
 				int i = 0;
 				buttons = Intent.GetStringArrayExtra ("buttons");
@@ -153,11 +157,17 @@ namespace CaldaVio.AL
 					buttoncontainer.AddView (newbutton);
 				}
 				var cancelbutton = view.FindViewById<Button> (Resource.Id.alertCancelButton);
-				cancelbutton.Text = Catalog.L ("Annulla");
+				cancelbutton.Text = Intent.GetStringExtra ("cancel") ?? Catalog.L ("Annulla");
 				cancelbutton.Click += (sender, e) => {
 					dismissWithButtonIndex (-1);
 				};
 				SetContentView (root);
+			}
+
+			public override void OnBackPressed ()
+			{
+				// Back cancels, as the cancel button does.
+				dismissWithButtonIndex (-1);
 			}
 
 			void dismissWithButtonIndex (int idx)
@@ -178,7 +188,7 @@ namespace CaldaVio.AL
 			var resultTask = new TaskCompletionSource<int> ();
 			// SetResult throws if called twice, which callbackWithTicketAndIndex prevents by
 			// removing the ticket first.
-			AlertAdapter.Launch (root, title, buttons, (bt) => resultTask.SetResult (bt));
+			AlertAdapter.Launch (root, title, message, cancel, buttons, (bt) => resultTask.SetResult (bt));
 			return await resultTask.Task;
 		}
 	}

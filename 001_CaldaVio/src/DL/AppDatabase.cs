@@ -65,8 +65,12 @@ namespace CaldaVio.DL
 
 		protected void openAsync(){
 			Task.Run (() => {
-				db.Open ();
-				_completedOpen.SetResult (true);
+				try {
+					db.Open ();
+					_completedOpen.SetResult (true);
+				} catch (Exception e) {
+					_completedOpen.SetException (e);
+				}
 			});
 		}
 		bool ready = false;
@@ -103,52 +107,56 @@ namespace CaldaVio.DL
 
 		{
 			if (inUpdateSection)return false;
-			// The flag is a plain field with no lock, so two callers can both pass the check
-			// before either sets it.
+			// The flag is cleared however the update ends. It is a plain field with no lock, so two
+			// callers can both pass the check before either sets it.
 			this.inUpdateSection=true;
-			if (!ready)await waitTillOpened();
-			ready = true;
-			if (devStatus.GetNetworkStatus () != Reachability.NotReachable) {				  
+			try {
+				if (!ready)await waitTillOpened();
+				ready = true;
+				if (devStatus.GetNetworkStatus () != Reachability.NotReachable) {				  
 
-				lock(syncroot){
-					// Restores the live store from the backup before updating, so the update
-					// starts from the backup's contents; the store's read connection is reopened
-					// on the new file, so the poll reads the revision that file holds.
-					if (File.Exists (_objectsPathBack)) {
-						db.Close ();
-						if (File.Exists (_objectsPath))
-							File.Delete (_objectsPath);
-						File.Copy (_objectsPathBack, _objectsPath);
-						db.Open ();
-					}
-				}
-				var updated=await db.UpdateBucket("adriacost");
-				if (updated){
-					updated = false;
-					// Retries the copy every 500 ms until it succeeds, since an open connection on
-					// the backup can make the delete or copy fail; this loop has no upper bound.
-					while (updated == false) {
-						try {
-							lock (syncroot) {
-								if (File.Exists (_objectsPathBack))
-									File.Delete (_objectsPathBack);
-								File.Copy (_objectsPath, _objectsPathBack);
-							}
-							updated = true;
-						} catch {
+					lock(syncroot){
+						// Restores the live store from the backup before updating, so the update
+						// starts from the backup's contents; the store's read connection is reopened
+						// on the new file, so the poll reads the revision that file holds.
+						if (File.Exists (_objectsPathBack)) {
+							db.Close ();
+							if (File.Exists (_objectsPath))
+								File.Delete (_objectsPath);
+							File.Copy (_objectsPathBack, _objectsPath);
+							db.Open ();
 						}
-						if (!updated)await System.Threading.Tasks.Task.Delay (500);
 					}
+					var updated=await db.UpdateBucket("adriacost");
+					if (updated){
+						updated = false;
+						// Retries the copy every 500 ms until it succeeds, since an open connection on
+						// the backup can make the delete or copy fail; this loop has no upper bound.
+						while (updated == false) {
+							try {
+								lock (syncroot) {
+									if (File.Exists (_objectsPathBack))
+										File.Delete (_objectsPathBack);
+									File.Copy (_objectsPath, _objectsPathBack);
+								}
+								updated = true;
+							} catch {
+							}
+							if (!updated)await System.Threading.Tasks.Task.Delay (500);
+						}
 
-					inUpdateSection=false;
-					return updated;
-				}else{
+						inUpdateSection=false;
+						return updated;
+					}else{
+						inUpdateSection=false;
+						return false;
+					}
+				} else {
 					inUpdateSection=false;
 					return false;
 				}
-			} else {
+			} finally {
 				inUpdateSection=false;
-				return false;
 			}
 		}
 		
@@ -164,7 +172,7 @@ namespace CaldaVio.DL
 
 		public SQLiteConnection GetObjectsWriteableConnection(){
 			lock (syncroot) {
-				var conn = new SQLiteConnection (_objectsPathBack, SQLite.SQLiteOpenFlags.ReadWrite, false);
+				var conn = new SQLiteConnection (_objectsPathBack, SQLite.SQLiteOpenFlags.ReadWrite | SQLite.SQLiteOpenFlags.Create, false);
 				return conn;
 			}
 		}

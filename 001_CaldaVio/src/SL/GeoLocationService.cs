@@ -210,11 +210,14 @@ namespace CaldaVio.SL
 			{
 				raiseTaskCompletion(Coordinate.Empty);
 			};
-			var disp_token = Subscribe(Observer.Create(coordReceived, exHappened));
-			// Blocks a pool thread, not the caller, for up to 10000 ms.
-			if (await Task.Run(() => tcs.Task.Wait(10000)))
-				return tcs.Task.Result;
-			return Coordinate.Empty;
+			// The subscription ends once the call has its answer.
+			using (var disp_token = Subscribe(Observer.Create(coordReceived, exHappened)))
+			{
+				// Blocks a pool thread, not the caller, for up to 10000 ms.
+				if (await Task.Run(() => tcs.Task.Wait(10000)))
+					return tcs.Task.Result;
+				return Coordinate.Empty;
+			}
 		}
 	}
 }

@@ -60,6 +60,14 @@ namespace CaldaVio.Screens
             // The spinner is attached on every start, so the client shows and hides the loader for
             // pages loaded afterwards.
             webView.client.spinner = _loader;
+            // OnStop clears the bar's handlers, so back is attached again on every start.
+            if (SchedaBar.Parent != null)
+            {
+                SchedaBar.BackTouch += (object sender, System.EventArgs e) =>
+                {
+                    Finish();
+                };
+            }
         }
 
 		protected override View LoadView (Bundle bundle)
@@ -77,15 +85,11 @@ namespace CaldaVio.Screens
 			// container.
 			tmpView.LayoutParameters = new LinearLayout.LayoutParams (LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.MatchParent, 1);
             // The breadcrumb and tab bars are added only when both are visible at creation, and
-            // only then does back on the tab bar close the screen.
+            // only then does back on the tab bar close the screen (attached in OnStart).
             if (SchedaBar.Visibility == ViewStates.Visible && NavigateBar.Visibility == ViewStates.Visible)
             {
                 tmpView.AddView(NavigateBar);
                 tmpView.AddView(SchedaBar);
-                SchedaBar.BackTouch += (object sender, System.EventArgs e) =>
-                {
-                    Finish();
-                };
             }
             tmpView.AddView (webView);
 

@@ -27,9 +27,9 @@ namespace CaldaVio.Screens
 		public void ModelsLoaded()
 		{
 			// A geo:0,0 URI with a q parameter asks the map app to search for the text. Encoding
-			// keeps spaces and other reserved characters from breaking the URI, so "Via Roma 1" is
-			// sent as "Via%20Roma%201".
-			var url = string.Format("geo:0,0?q={0}", System.Web.HttpUtility.UrlPathEncode(Status.Value));
+			// keeps spaces and reserved characters (#, &, +) from breaking the URI, so "Via Roma 1"
+			// is sent as "Via%20Roma%201".
+			var url = string.Format("geo:0,0?q={0}", System.Uri.EscapeDataString(Status.Value));
 			Intent mapIntent = new Intent (Android.Content.Intent.ActionView , Android.Net.Uri.Parse(url));  
 			this.TopActivity.Activity.StartActivity (mapIntent);  
 		}

@@ -53,9 +53,9 @@ namespace CaldaVio.Screens
 
 		public async void LoadData (ListView target, ServiziViewModel Model)
 		{
-			IEnumerable<ListItemModel> FoundItems = await Model.GetItems();
-			// Only filling the list is inside the try. The awaited GetItems call runs before it.
+			// Fetching the items and filling the list are both inside the try.
 			try {
+				IEnumerable<ListItemModel> FoundItems = await Model.GetItems();
 				Container.Default.Resolve<ListItemsCellFactory> ().FillWithSource (target, FoundItems);
 			} catch (Exception ex) {
 				Log.Exception (this, ex, ex.Message.ToString ());

@@ -156,10 +156,12 @@ namespace CaldaVio.Screens
 				_lbSwitch.Dispose ();
 			}
 			
-			// Cleared so that the next request screen cannot pick up this offer's text or address
-			// if its caller does not set them.
-			offertaDesc = null;
-			offertaMail = null;
+			// Cleared when the screen closes, so that the next request screen cannot pick up this
+			// offer's text or address if its caller does not set them; a recreated screen keeps them.
+			if (IsFinishing) {
+				offertaDesc = null;
+				offertaMail = null;
+			}
 			base.OnDestroy ();
 		}
 		

@@ -95,7 +95,7 @@ namespace CaldaVio.Screens
         protected override void Dispose(bool disposing)
         {
             // Unbinds before the base dispose so the binding no longer points at this activity.
-            Model.Favourite.Unbind();
+            Model?.Favourite.Unbind();
             base.Dispose(disposing);
         }
         

@@ -52,6 +52,8 @@ namespace CaldaVio.UI
 				var tvSottotitolo = this.FindViewById<TextView> (App.Android.Resource.Id.ServiziCellTextSottotitolo);
 				tvSottotitolo.Visibility = ViewStates.Visible;
 				tvSottotitolo.Text = ((ServiziItemModel)item).servizi_sottotitolo_1;
+			} else {
+				this.FindViewById<TextView> (App.Android.Resource.Id.ServiziCellTextSottotitolo).Visibility = ViewStates.Gone;
 			}
 
 		}

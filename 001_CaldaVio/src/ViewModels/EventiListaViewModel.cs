@@ -147,11 +147,11 @@ namespace CaldaVio.ViewModels
             {
                 // An event matches when it starts inside the range, ends inside it, or spans the
                 // whole range. For example, an event from 1 to 31 July matches a range of 10 to 20
-                // July through the third clause.
+                // July through the third clause. The end bound takes in the whole of its last day.
                 filtroData = " evento_inizio BETWEEN date('" + dateFilter[0].ToString("yyyy'-'MM'-'dd HH':'mm':'ss") + "') "
-                                      + "AND date('" + dateFilter[1].ToString("yyyy'-'MM'-'dd HH':'mm':'ss") + "')"
+                                      + "AND date('" + dateFilter[1].ToString("yyyy'-'MM'-'dd HH':'mm':'ss") + "', '+1 day')"
                                    + "OR evento_fine BETWEEN date('" + dateFilter[0].ToString("yyyy'-'MM'-'dd HH':'mm':'ss") + "') "
-                                      + "AND date('" + dateFilter[1].ToString("yyyy'-'MM'-'dd HH':'mm':'ss") + "')"
+                                      + "AND date('" + dateFilter[1].ToString("yyyy'-'MM'-'dd HH':'mm':'ss") + "', '+1 day')"
                                    + "OR (evento_inizio <= '" + dateFilter[0].ToString("yyyy'-'MM'-'dd HH':'mm':'ss") + "' "
                                       + "AND evento_fine >= '" + dateFilter[1].ToString("yyyy'-'MM'-'dd HH':'mm':'ss") + "')";
             }

@@ -128,7 +128,7 @@ namespace CaldaVio.ViewModels
 			case "externmap":
 				// Appends " Italia" to the place name so the external map search resolves it
 				// within Italy.
-				Nav.NavigateTo ("/home/externmap/" + Uri.EscapeUriString(Evento.evento_localita+" Italia"));
+				Nav.NavigateTo ("/home/externmap/" + Uri.EscapeDataString(Evento.evento_localita+" Italia"));
 				break;
 			}
 		} 

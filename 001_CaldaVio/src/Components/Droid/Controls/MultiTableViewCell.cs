@@ -56,23 +56,21 @@ namespace Components.Droid.Controls
 
 		protected override void OnLayout (bool changed, int left, int top, int right, int bottom)
 		{
-			// Positions are recomputed only after a size change or a SetItem, which calls
-			// Invalidate.
-			if (changed || _invalidated) {
-				_invalidated = false;
-				for (int i = 0; i < _items.Count (); i++) {
-					var v = _items [i];
-					if (v != null) {
-						var r = new Rectangle ();
-						// Each slot gets an equal share of the width, with integer division: 1000
-						// pixels across 3 items gives 333 each and leaves one pixel unused at the
-						// right.
-						r.Width = (right - left) / _items.Count ();
-						r.Height = bottom - top;
-						r.X = r.Width * i;
-						r.Y = 0;
-						v.Layout (r.Left, r.Top, r.Right, r.Bottom);
-					}
+			// Children are laid out on every pass, so one that asked for a new layout is placed
+			// again even when the row keeps its size.
+			_invalidated = false;
+			for (int i = 0; i < _items.Count (); i++) {
+				var v = _items [i];
+				if (v != null) {
+					var r = new Rectangle ();
+					// Each slot gets an equal share of the width, with integer division: 1000
+					// pixels across 3 items gives 333 each and leaves one pixel unused at the
+					// right.
+					r.Width = (right - left) / _items.Count ();
+					r.Height = bottom - top;
+					r.X = r.Width * i;
+					r.Y = 0;
+					v.Layout (r.Left, r.Top, r.Right, r.Bottom);
 				}
 			}
 		}

@@ -112,12 +112,14 @@ namespace Components.Droid.Controls
 				// replaced through JNI.
 				IntPtr cl = JNIEnv.FindClass ("android/support/v4/view/ViewPager");
 				IntPtr fd = JNIEnv.GetFieldID (cl, "mScroller", "Landroid/widget/Scroller;");
+				JNIEnv.DeleteGlobalRef (cl);
 
 				if (value != null) {
 					JNIEnv.SetField (Handle, fd, value.Handle);
 				} else {
-					// Set back normal scroller
+					// Set back normal scroller, which the inner call stores
 					CustomScroller = new MultipageViewScroller (this);
+					return;
 				}
 
 				_customScroller = value;
@@ -175,7 +177,7 @@ namespace Components.Droid.Controls
 				MPV = mpv;
 			}
 
-			public MultipageViewScroller (MultipageView mpv,Android.Views.Animations.IInterpolator interpolator, bool flywheel) : base(mpv.Context, interpolator){
+			public MultipageViewScroller (MultipageView mpv,Android.Views.Animations.IInterpolator interpolator, bool flywheel) : base(mpv.Context, interpolator, flywheel){
 				MPV = mpv;
 			}
 
