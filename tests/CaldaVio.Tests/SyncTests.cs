@@ -43,5 +43,17 @@ namespace CaldaVio.Tests
 			waitUntil (() => titles ().Contains ("it:Spa e relax:Offerta d'inverno a Riccione."));
 			Assert.Equal (6, titles ().Length);
 		}
+
+		[Fact]
+		public void ARequestWithAContentTypeSentFromTheUiThreadIsAnswered ()
+		{
+			var app = BootedApp.Get ();
+			var body = "{\"version\":\"0.2\",\"method\":\"poll\",\"params\":{\"db-revision\":0,\"db-revision-hash\":\"\",\"bucket\":\"adriacost\"}}";
+			var send = System.Threading.Tasks.Task.Run (() => Android.OS.Looper.MainLooper.Invoke (() =>
+				SyreTor.Utils.Http.SendRequest (app.ServerUrl + "/BFSGW/buckets.ashx", "POST", "application/json", body, DateTime.MinValue)));
+			Assert.True (send.Wait (10000));
+			Assert.Equal (200, send.Result.Status);
+			Assert.Contains ("\"poll-rep\"", send.Result.Body);
+		}
 	}
 }

@@ -58,7 +58,7 @@ namespace SyreTor.Utils
         /// <param name="url">URL.</param>
         /// <param name="method">Method.</param>
         /// <param name="postData">Post data.</param>
-        private static async Task<HttpSimpleResponse> getResponseAsync(HttpClient http, string url,string method, string postData)
+        private static async Task<HttpSimpleResponse> getResponseAsync(HttpClient http, string url,string method, string postData, string contentType)
             {
                 try
                 {
@@ -87,6 +87,11 @@ namespace SyreTor.Utils
                     {
                         //POST
                         StringContent content = new StringContent(postData);
+                        // Content-Type is a header of the content, not of the request.
+                        if (!String.IsNullOrEmpty(contentType))
+                        {
+                            content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
+                        }
                         HttpResponseMessage postResponse = await http.PostAsync(url, content);
                         if (postResponse.Content.Headers.ContentEncoding.Contains("gzip") ||
                             postResponse.Content.Headers.ContentEncoding.Contains("deflate"))
@@ -131,14 +136,17 @@ namespace SyreTor.Utils
                     http.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("gzip"));
                     http.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("deflate"));
 				}
-				if (!String.IsNullOrEmpty(contentType))
+				if (headers != null)
 				{
-					http.DefaultRequestHeaders.Add("Content-Type", contentType);
+					foreach (var header in headers)
+					{
+						http.DefaultRequestHeaders.TryAddWithoutValidation(header.Key, header.Value);
+					}
 				}
 
 
-                // Execute the async method and wait for response
-                getResponseAsync(http, uri, method, body)
+                // Execute the async method off the caller's context and wait for response
+                Task.Run(() => getResponseAsync(http, uri, method, body, contentType))
                     .ContinueWith(t =>
                 {
                     response.Body = t.Result.Body;
@@ -195,8 +203,10 @@ namespace SyreTor.Utils
                 protected override async System.Threading.Tasks.Task SerializeToStreamAsync(System.IO.Stream stream,
                     TransportContext context)
                 {
-                    var i = await this.CreateDeflateStream();
-                    i.CopyTo(stream);
+                    using (var i = await this.CreateDeflateStream())
+                    {
+                        i.CopyTo(stream);
+                    }
                 }
 
                 protected override void Dispose(bool disposing)

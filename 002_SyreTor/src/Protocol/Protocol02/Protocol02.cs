@@ -113,9 +113,9 @@ namespace SyreTor.Protocol.Protocol02
 			// and ends the loop; index 1 is the "data in" signal that starts a scheduling pass.
 			while(WaitHandle.WaitAny(_signals) > 0)
 			{
-				DateTime minimumTime = DateTime.MinValue;
+				DateTime minimumTime = DateTime.MaxValue;
 				DateTime now = DateTime.Now;
-				_signals[0].Reset();
+				_signals[1].Reset();
 				
 				lock(_bucketlock)
 				{
@@ -141,7 +141,7 @@ namespace SyreTor.Protocol.Protocol02
 					}
 				}
 
-				if(minimumTime != DateTime.MinValue){
+				if(minimumTime != DateTime.MaxValue){
 					signalDataIn(minimumTime.Subtract(now));
 				}
 			}
@@ -238,7 +238,7 @@ namespace SyreTor.Protocol.Protocol02
 						this.lastReply = null;
 					break;
 					default:
-						if((string)result.Result["bucket"] != this.Bucket.BucketName){
+						if((string)result.Result?["bucket"] != this.Bucket.BucketName){
 							this.Bucket.SetError("EPROTOCOLERROR");
 							this.Bucket.SetError("not for bucket: " + this.Bucket.BucketName);
 							this.lastReply = null;
@@ -682,7 +682,7 @@ namespace SyreTor.Protocol.Protocol02
 					PostData = message,
 					LastResponseDate = request.LastModified,
 					Failed = (fsm) => { 
-						this.Failed(fsm.Dictionary[DICT_REQUEST_KEY] as Request);
+						this.HandleFailed(fsm, fsm.Dictionary[DICT_REQUEST_KEY] as Request);
 					},
 					Uri = uriRequest
 				};
