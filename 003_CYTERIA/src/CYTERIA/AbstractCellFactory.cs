@@ -125,12 +125,8 @@ namespace CYTERIA
 			}
 		}
 		public void RegisterCelltype<ItemType, CellType>(string typeKey, Func<TItem, int> getHeight, Action<CellType, ItemType> updateWithItem) where ItemType : TItem where CellType : View{
-			// This overload registers under the item base type and View rather than ItemType and
-			// CellType, so lookups by an item's runtime type will not find it unless that runtime
-			// type is TItem itself.
-			RegisterCelltype<TItem, View>(typeKey, typeof(CellType).Name, getHeight, (IEnumerable<TItem> source, View cell, TItem item, ViewGroup table) => {
-				updateWithItem((CellType)cell, (ItemType)item);
-			});
+			// Registered under ItemType, so lookups by an item's runtime type find it.
+			RegisterCelltype<ItemType, CellType>(typeKey, typeof(CellType).Name, getHeight, updateWithItem);
 		}
 		public void RegisterCelltype<ItemType, CellType>(string typeKey, string reuseKey, Func<TItem, int> getHeight, Action<CellType, ItemType> updateWithItem) where ItemType : TItem where CellType : View{
 			// Registering the same item type and display key again replaces the earlier
@@ -280,8 +276,11 @@ namespace CYTERIA
 
 		public void FillWithSource (ListView lv, IEnumerable<TItem> source)
 		{
-			// Clearing the adapter first makes the list drop views built for the previous source.
+			// Clearing the adapter first makes the list drop views built for the previous source;
+			// the old adapter is disposed, which ends its watch on its source.
+			var old = lv.Adapter;
 			lv.Adapter = null;
+			(old as IDisposable)?.Dispose ();
 			lv.Adapter = CreateCellAdapter (source);
 			lv.OnItemSelectedListener = lv.Adapter as AdapterView.IOnItemSelectedListener;
 			lv.OnItemClickListener = lv.Adapter as AdapterView.IOnItemClickListener;

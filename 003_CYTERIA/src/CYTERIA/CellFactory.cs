@@ -251,6 +251,7 @@ namespace CYTERIA
 			private TViewModel _viewModel;
 			
 			private IEnumerable<TItemModel> _items;
+			private Func<TItemModel, bool> _filterFunction;
 			
 			private string[] _sections;
 			private int[] _sectionsIndex;
@@ -265,10 +266,10 @@ namespace CYTERIA
 				// GetPositionForSection returns 0 for section 0.
 				_sectionsIndex = sectionsIndex ?? new int[1];
 				
+				_filterFunction = filterFunction;
 				if(filterFunction != null){
-					// A filtered list is a snapshot taken here, so Update does not pick up items
-					// added to the view model later; without a filter the live enumerable is read
-					// on every access.
+					// A filtered list is a snapshot, taken here and again on Update; without a
+					// filter the live enumerable is read on every access.
 					_items = _viewModel.Where(filterFunction).ToList();
 				}else{
 					_items = _viewModel;
@@ -284,6 +285,9 @@ namespace CYTERIA
 			// if view-model (IReplaceOnCollection or observable collection!) gets changed, simple call update
 			public void Update()
 			{
+				if(_filterFunction != null){
+					_items = _viewModel.Where(_filterFunction).ToList();
+				}
 				NotifyDataSetChanged();
 			}
 			

@@ -46,7 +46,7 @@ namespace System
             {
                 // maxConcurrentOps must be at least 1, because the Semaphore constructor rejects
                 // zero and negative counts.
-                var sem = new Semaphore(maxConcurrentOps, maxConcurrentOps);
+                using var sem = new Semaphore(maxConcurrentOps, maxConcurrentOps);
                 Task.WhenAll(from item in source select taskItem(sem, item, body)).Wait();
             });
         }
