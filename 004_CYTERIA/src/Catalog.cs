@@ -65,6 +65,7 @@ namespace CYTERIA
         }
 
         private readonly object dataLock = new object();
+        private readonly SemaphoreSlim initLock = new SemaphoreSlim(1);
 
         static Catalog _staticInstance = null;
 
@@ -98,9 +99,9 @@ namespace CYTERIA
         /// <returns></returns>
         public async Task Initialize()
         {
-            // Monitor.Enter is paired with a Monitor.Exit that sits outside a finally block. An
-            // exception from inside the try is swallowed, so Exit is still reached.
-            Monitor.Enter(dataLock);
+            // One Initialize at a time; a semaphore, since the downloads may resume on another
+            // thread. An exception from inside the try is swallowed, so Release is still reached.
+            await initLock.WaitAsync();
             try
             {
                 if (LangCodes != null && !string.IsNullOrEmpty(RemoteJsonDictUrlPattern) && Web != null)
@@ -121,7 +122,7 @@ namespace CYTERIA
             catch
             {
             }
-            Monitor.Exit(dataLock);
+            initLock.Release();
             // This runs even if every download failed, so a cached or bundled dictionary can still
             // be loaded.
             SwitchLang(langMan.GetLangCode());
@@ -138,19 +139,24 @@ namespace CYTERIA
             // the last load.
             if (_currentLang != langMan.GetLangCode()) SwitchLang(langMan.GetLangCode());
 
-            // Missing keys come back unchanged, which makes an untranslated key visible in the UI.
-            if (!_catalog.ContainsKey(key)) return key;
-            else
-                if (args.Length == 0)
-                {
-                    return _catalog[key];
-                }
+            // Read under the lock that SwitchLang holds while it replaces the dictionary.
+            lock (dataLock)
+            {
+                // Missing keys come back unchanged, which makes an untranslated key visible in the
+                // UI.
+                if (!_catalog.ContainsKey(key)) return key;
                 else
-                {
-                    // Arguments are applied only when given, so a label that contains literal
-                    // braces is safe to use without args.
-                    return string.Format(_catalog[key], args);
-                }
+                    if (args.Length == 0)
+                    {
+                        return _catalog[key];
+                    }
+                    else
+                    {
+                        // Arguments are applied only when given, so a label that contains literal
+                        // braces is safe to use without args.
+                        return string.Format(_catalog[key], args);
+                    }
+            }
         }
 
         /// <summary>
@@ -181,9 +187,8 @@ namespace CYTERIA
                                 var content = reader.ReadToEnd();
                                 var dict = JsonConvert.DeserializeObject<Dictionary<string, string>>(content);
                                 _catalog.Clear();
-                                // The new dictionary is built with the default comparer, which
-                                // drops the case-insensitive lookup set on the field initializer.
-                                _catalog = new SortedDictionary<string, string>(dict);
+                                // The new dictionary keeps the case-insensitive lookup.
+                                _catalog = new SortedDictionary<string, string>(dict, StringComparer.InvariantCultureIgnoreCase);
                             }
                             catch (Exception error)
                             {
@@ -205,13 +210,13 @@ namespace CYTERIA
                         {
                             var dict = JsonConvert.DeserializeObject<Dictionary<string, string>>(cachedContent);
                             _catalog.Clear();
-                            _catalog = new SortedDictionary<string, string>(dict);
+                            _catalog = new SortedDictionary<string, string>(dict, StringComparer.InvariantCultureIgnoreCase);
                         }
                         else
                         {
                             // If the bundle has no content, the catalog is left empty and every
                             // lookup returns its key.
-                            _catalog = new SortedDictionary<string, string>();
+                            _catalog = new SortedDictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
                         }
                     }
                     catch (Exception error)

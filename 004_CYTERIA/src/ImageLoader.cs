@@ -82,7 +82,7 @@ namespace CYTERIA
 					//We want the image to fit into a square whos size is maxSize by maxSize
 					while(o.OutWidth / 
 						sample > maxSize || o.OutHeight / sample > maxSize)
-						sample++;
+						sample *= 2;
 
 					//We reset the stream so we can re-read it
 					fileStream.Position = 0;
@@ -91,9 +91,9 @@ namespace CYTERIA
 					//contains the sample size.
 					using (var bitmap = BitmapFactory.DecodeStream(fileStream, null, new BitmapFactory.Options { InSampleSize = sample }))
 					{
-						// The bitmap is scaled by the smallest whole factor that makes both sides
-						// fit within maxSize. For example, 5000x3000 with maxSize 2048 gives
-						// sample 3 (1666x1000).
+						// The bitmap is scaled by the smallest power of two, the only factors
+						// Android applies, that makes both sides fit within maxSize. For example,
+						// 5000x3000 with maxSize 2048 gives sample 4 (1250x750).
 						var drawable = new BitmapDrawable(bitmap);
 						res = drawable;
 					}
@@ -151,7 +151,7 @@ namespace CYTERIA
 			//We want the image to fit into a square whos size is maxSize by maxSize
 			while(o.OutWidth / 
 				sample > maxSize || o.OutHeight / sample > maxSize)
-				sample++;
+				sample *= 2;
 
 			//We reset the stream so we can re-read it
 			i.Position = 0;
@@ -163,6 +163,7 @@ namespace CYTERIA
 				var drawable = new BitmapDrawable(bitmap);
 				res = drawable;
 			}
+			i.Dispose ();
 			return res;
 		}
 
@@ -210,7 +211,7 @@ namespace CYTERIA
 			//We want the image to fit into a square whos size is maxSize by maxSize
 			while(o.OutWidth / 
 				sample > maxSize || o.OutHeight / sample > maxSize)
-				sample++;
+				sample *= 2;
 
 			//We reset the stream so we can re-read it
 			i.Position = 0;
@@ -222,6 +223,7 @@ namespace CYTERIA
 				var drawable = new BitmapDrawable(bitmap);
 				res = drawable;
 			}
+			i.Dispose ();
 			return res;
 		}
 	}

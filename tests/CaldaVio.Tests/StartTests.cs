@@ -14,7 +14,19 @@ namespace CaldaVio.Tests
 			Assert.Contains ("integrity checked", app.Log);
 			Assert.Contains ("catalog loaded: it", app.Log);
 			Assert.Equal ("Dal:", CYTERIA.Catalog.L ("Dal"));
+			Assert.Equal ("Dal:", CYTERIA.Catalog.L ("dal"));
 			Assert.True (File.Exists (Path.Combine (app.DataDir, "cache", "Assets", "dict_it.json")) || Directory.Exists (Path.Combine (app.DataDir, "cache", "Assets", "templates")));
+		}
+
+		[Fact]
+		public void AFileStoredInTheCacheIsReadBack ()
+		{
+			BootedApp.Get ();
+			var fs = CYTERIA.NavigationSystem.Container.Default.Resolve<CYTERIA.IFileSystemService> ();
+			fs.StoreFileToCache ("note", new MemoryStream (new byte[] { 1, 2, 3 }));
+			Assert.True (fs.IsFileCached ("note"));
+			using (var s = fs.OpenFileFromCache ("note"))
+				Assert.Equal (3, s.Length);
 		}
 	}
 }

@@ -225,15 +225,21 @@ namespace CYTERIA.AL
                 Button annulla = view.FindViewById<Button>(AlertService.ResourceIdAnnullaBtn);
                 // A fixed string that is not localised, unlike the labels in AskYesNo.
                 annulla.Text = "Annulla";
+                // Cancel, like back, answers -1.
                 annulla.Click += (sender, e) => {
                 
-                    this.Finish();
+                    dismissWithButtonIndex(-1);
                 
                 };
 
                 // The inflated view was attached to frameLayout, so frameLayout is the content
                 // view.
                 SetContentView(frameLayout);
+            }
+
+            public override void OnBackPressed()
+            {
+                dismissWithButtonIndex(-1);
             }
 
             void dismissWithButtonIndex(int idx)

@@ -26,9 +26,9 @@ namespace CYTERIA.AL
             NetworkInfo activeNetwork = cm.ActiveNetworkInfo;
             if (activeNetwork != null && activeNetwork.IsConnected)
             {
-                // GetNetworkInfo returns null on devices with no Wi-Fi, and this line would then
-                // throw.
-                Android.Net.NetworkInfo.State wifi = cm.GetNetworkInfo(Android.Net.ConnectivityType.Wifi).GetState();
+                // GetNetworkInfo returns null on devices with no Wi-Fi, which counts as not
+                // connected to Wi-Fi.
+                Android.Net.NetworkInfo.State? wifi = cm.GetNetworkInfo(Android.Net.ConnectivityType.Wifi)?.GetState();
                 if (wifi == Android.Net.NetworkInfo.State.Connected)
                 {
                     // Wifi is connected

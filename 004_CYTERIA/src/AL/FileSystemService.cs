@@ -65,9 +65,8 @@ namespace CYTERIA.AL
         public Stream OpenFileFromCache(string fileID)
         {
 
-            // Despite its name, this opens the SQLite file path under databases, not the .dat file
-            // under data.
-            var f = new FileInfo(connectionPath(fileID));
+            // Opens the .dat file under data that StoreFileToCache wrote.
+            var f = new FileInfo(cachefilepath(fileID));
 
             if (f.Directory.Exists == false) f.Directory.Create();
 
@@ -81,6 +80,7 @@ namespace CYTERIA.AL
             // Deleted first because OpenOrCreate does not truncate, and a shorter new stream would
             // otherwise leave old bytes at the end.
             if (System.IO.File.Exists(cachePath)) System.IO.File.Delete(cachePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(cachePath));
             using (FileStream writeStream = new FileStream(cachePath, FileMode.OpenOrCreate))
             {
                 file.CopyTo(writeStream);
