@@ -28,5 +28,13 @@ namespace CaldaVio.Tests
 			using (var s = fs.OpenFileFromCache ("note"))
 				Assert.Equal (3, s.Length);
 		}
+
+		[Fact]
+		public void ADownloadFromAHostWithoutDotsGetsAFileWithoutExtension ()
+		{
+			BootedApp.Get ();
+			var dm = (Components.Net.DownloadManager)CYTERIA.NavigationSystem.Container.Default.Resolve<CYTERIA.IWebDataContainer> ();
+			Assert.DoesNotContain (".", Path.GetFileName (dm.GetFilePath ("http://localhost/banner?v=1.2")));
+		}
 	}
 }

@@ -82,7 +82,7 @@ namespace Components.Net
                fileUrl = fileUrl.Remove(fileUrl.IndexOf("?"));
 
             string ext = "";
-            if (sUrl.Contains("."))
+            if (fileUrl.Contains("."))
             {
                 ext = fileUrl.Substring(fileUrl.LastIndexOf("."));
                 var m = Regex.Match(ext, @"\.[a-zA-Z0-9]+");
@@ -283,7 +283,9 @@ namespace Components.Net
                     _terminationHandled = true;
 
                     Log.Debug(this, "DownloadToken[{2}] Terminated with {0} Completed and {1} Failed", Successes, Fails, _refCount);
-                    if (_continueWith != null)
+                    // Taken and cleared in one step, so two threads finishing at once schedule it once.
+                    var continueWith = Interlocked.Exchange (ref _continueWith, null);
+                    if (continueWith != null)
                     {
                         // The listener runs on the task pool, not on the thread that finished the
                         // last item. That thread may still hold _tokensLock.
@@ -292,9 +294,7 @@ namespace Components.Net
                             var callback = state as Action<DownloadToken>;
                             callback(this);
 
-                        }, _continueWith);
-
-                        _continueWith = null;
+                        }, continueWith);
                     }
                 }
             }
@@ -785,6 +785,13 @@ namespace Components.Net
 				Log.Exception(this, e, "CRITICAL: should have never happened {0}");
 			}
 			Interlocked.Decrement(ref DownloadManager.fileDownloaders);
+			// An item queued while this worker was leaving, when the count still looked full, is
+			// started here, under the lock addItem holds while it decides.
+			lock (_queueLock)
+			{
+				var next = dequeueItem();
+				if (next != null) startItemDownload(next);
+			}
 			});
 		}
 
@@ -924,7 +931,7 @@ namespace Components.Net
 
 					var asyncResult = request.BeginGetResponse(new AsyncCallback(RespCallback), state);
                     // ensure timeout catch ..
-                    ThreadPool.RegisterWaitForSingleObject(asyncResult.AsyncWaitHandle, new WaitOrTimerCallback(timeoutFatalReqState), state, (int)(DownloadManager.DEFAULT_CONNECTION_TIMEOUT*100), true);
+                    ThreadPool.RegisterWaitForSingleObject(asyncResult.AsyncWaitHandle, new WaitOrTimerCallback(timeoutFatalReqState), state, DownloadManager.DEFAULT_CONNECTION_TIMEOUT, true);
                 }
                 else
                 {
@@ -1022,6 +1029,7 @@ namespace Components.Net
                     responseInfo = response.StatusDescription;
                     state.totalBytes = response.ContentLength;
                     responseLength = response.ContentLength.ToString();
+                    response.Close();
                 }
                 else if (state.fileURI.Scheme == Uri.UriSchemeFtp && state.FTPMethod == "RETR")
                 {
@@ -1080,6 +1088,7 @@ namespace Components.Net
                     }
 
                     Log.Warning(state, "{1} ({0}) [{2}]", (int)response.StatusCode, response.StatusDescription, state.fileURI);
+                    response.Close();
                 }
                 else
                 {
