@@ -41,10 +41,9 @@ namespace System
     public class WeakReferenceFunc<TR1,TR2, TResult> : WeakReferenceFunc<Tuple<TR1,TR2>,TResult>
     {
         /// <summary>
-        /// The weak reference points to the new tuple, which nothing else holds, so the pair can be
-        /// collected at the next collection even while r1 and r2 are alive.
+        /// The weak reference points to the new tuple, which lives as long as r1 or r2 does.
         /// </summary>
-        public WeakReferenceFunc(TR1 r1,TR2 r2, Func<TR1,TR2, TResult> func):base(Tuple.Create(r1,r2),refs=>{
+        public WeakReferenceFunc(TR1 r1,TR2 r2, Func<TR1,TR2, TResult> func):base(WeakTuple.HeldBy(Tuple.Create(r1,r2), r1, r2),refs=>{
             return func(refs.Item1,refs.Item2);
         })
         {
@@ -54,7 +53,7 @@ namespace System
 
     public class WeakReferenceFunc<TR1, TR2,TR3, TResult> : WeakReferenceFunc<Tuple<TR1, TR2,TR3>, TResult>
     {
-        public WeakReferenceFunc(TR1 r1, TR2 r2,TR3 r3, Func<TR1, TR2,TR3, TResult> func) : base(Tuple.Create(r1, r2,r3), refs => {
+        public WeakReferenceFunc(TR1 r1, TR2 r2,TR3 r3, Func<TR1, TR2,TR3, TResult> func) : base(WeakTuple.HeldBy(Tuple.Create(r1, r2,r3), r1, r2, r3), refs => {
             return func(refs.Item1, refs.Item2,refs.Item3);
         })
         {

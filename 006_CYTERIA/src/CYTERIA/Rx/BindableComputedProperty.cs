@@ -111,9 +111,16 @@ namespace CYTERIA.Rx
         /// </summary>
         protected void triggerValueModificationFromBindable(object sender, EventArgs ea)
         {
-            // Only the change is announced; the new value is computed lazily on the next read of
-            // Value.
+            // The change is announced, and a bound framework property gets the new value.
             raiseValueChanged();
+            if (_bindedObject != null)
+            {
+                executeInContext(() =>
+                {
+                    _backStore = _predicate();
+                    updateBindingObject();
+                });
+            }
         }
 
         /// <summary>
@@ -132,8 +139,10 @@ namespace CYTERIA.Rx
                 {
                     MemberExpression me = (expr as MemberExpression);
                     var propInfo = me.Member as PropertyInfo;
-                    //se la proprietà è una bindableProperty
-                    if (propInfo != null && propInfo.PropertyType.IsSubclassOf(typeof(BindableProperty)))
+                    var fieldInfo = me.Member as FieldInfo;
+                    //se la proprietà (o il campo, come una variabile catturata) è una bindableProperty
+                    if ((propInfo != null && propInfo.PropertyType.IsSubclassOf(typeof(BindableProperty))) ||
+                        (fieldInfo != null && fieldInfo.FieldType.IsSubclassOf(typeof(BindableProperty))))
                     {
                         var prop = getValue(me) as BindableProperty;
                         //si risottoscrive all'evento di modifica del valore
@@ -142,6 +151,8 @@ namespace CYTERIA.Rx
                             prop.ValueChanged += triggerValueModificationFromBindable;
                         }
                     }
+                    // The instance part, such as model.Prop in model.Prop.Value, is visited too.
+                    checkExpression(me.Expression);
                 }
 
                 if (expr is LambdaExpression)
@@ -165,9 +176,8 @@ namespace CYTERIA.Rx
 
                 if (expr is MethodCallExpression)
                 {
-                    // Child nodes of kinds not listed here (conditional, new, member-init, and the
-                    // instance part of a member access) are not visited, so bindables inside them
-                    // raise no change.
+                    // Child nodes of kinds not listed here (conditional, new, member-init) are not
+                    // visited, so bindables inside them raise no change.
                     checkExpression((expr as MethodCallExpression).Object);
                     (expr as MethodCallExpression).Arguments.ToList().ForEach(p => checkExpression(p));
                 }
@@ -225,7 +235,8 @@ namespace CYTERIA.Rx
             _bindedProperty = tempProp;
 
 
-            // Pushes the last computed value at once, without re-evaluating the expression first.
+            // Pushes the computed value at once.
+            _backStore = Value;
             updateBindingObject();
         }
 
@@ -268,10 +279,8 @@ namespace CYTERIA.Rx
         /// </summary>
         private void handleValueChangedToObserver(object sender, EventArgs e)
         {
+            // Each change sends a value; the sequence stays open for later changes.
             _collector.OnNext(this.Value);
-            // Each change sends a value and then OnCompleted; what subscribers do after completion
-            // depends on ObserverCollector.
-            _collector.OnCompleted();
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace CYTERIA.Rx
         /// <summary>
         /// The asynch writing. flag per dire alle backstore di non considerare ancora buono il valore in read, qualora sia stato assegnato ed il writing asincrono non sia ancora avvenuto
         /// </summary>
-		bool _asyncWriting = false;
+		int _asyncWriting = 0;
 
         /// <summary>
         /// sono indipendenti dall'oggetto bindato, rimangono gli ultimi write del valore. View notificano in async un cambiamento e prima di avere l'effettiva assegnazione di interfaccia potrebbe arrivare già un'altro valore anche se la proprietà non è ancora cambiata
@@ -168,7 +168,7 @@ namespace CYTERIA.Rx
 				// While a write is pending, reading the bound object would return the old value
 				// and overwrite the backstore. So the getter returns the backstore unchanged. The
 				// read waits for the context, so the returned value reflects the bound object.
-				if (!_asyncWriting) {
+				if (_asyncWriting == 0) {
 					executeInContext(() => {
 						readFromBindingObject();
 					}, true);
@@ -180,16 +180,16 @@ namespace CYTERIA.Rx
 				if (!backStoreEqualsValue(value)) {
 					_backStore = value;
 
-					// This is set before scheduling so that getters running in between skip the
-					// bound object.
-					_asyncWriting = true;
+					// This counts the pending writes before scheduling, so that getters running in
+					// between skip the bound object until the last write has run.
+					System.Threading.Interlocked.Increment (ref _asyncWriting);
 					// mi assicuro che venga scritto dal thread di interfaccia
 					executeInContext(()=>{
 						// aggiorna se presente l'object bindato
 						updateBindingObject();
-						// The flag is cleared before raising the event, so handlers reading Value
-						// read from the bound object again.
-						_asyncWriting = false;
+						// The count drops before raising the event, so handlers reading Value read
+						// from the bound object again once no write is pending.
+						System.Threading.Interlocked.Decrement (ref _asyncWriting);
 						raiseValueChanged();
 					});
 				}
@@ -245,10 +245,10 @@ namespace CYTERIA.Rx
 			// The expression must be a member access such as () => owner.Prop or () => a.b.Prop.
 			// The loop collects the intermediate members from the property's owner back toward the
 			// root.
-			var pi = body.Member;
+			var pi = body?.Member;
 
 			// ottiene l'id della proprietà ObservableObject
-			while (body.Expression is MemberExpression)
+			while (body?.Expression is MemberExpression)
 			{
 				members.Add((body.Expression as MemberExpression).Member);
 				// risale i membri della lambda

@@ -22,9 +22,8 @@ namespace System.ComponentModel
             // Assumes the event is backed by a private field with the same name, as for a
             // field-like event; a custom add/remove event has no such field and nothing is raised.
             EventInfo eventInfo = propObject.GetType().GetEvent("PropertyChanged");
-            // Only fields declared on the runtime type are found; an event declared in a base
-            // class is missed and nothing is raised.
-            FieldInfo eventField = eventInfo != null ? propObject.GetType().GetField(eventInfo.Name, BindingFlags.NonPublic | BindingFlags.Instance) : null;
+            // The field is looked up on the type that declares the event, a base class included.
+            FieldInfo eventField = eventInfo != null ? eventInfo.DeclaringType.GetField(eventInfo.Name, BindingFlags.NonPublic | BindingFlags.Instance) : null;
             MulticastDelegate eventDelagate = (MulticastDelegate)eventField?.GetValue(propObject);
             if (eventInfo != null && eventDelagate != null)
             {
