@@ -109,7 +109,8 @@ namespace GaldeTix
 			localNotification.Flags = NotificationFlags.AutoCancel;
 
 			// The notification id doubles as the PendingIntent request code, so notifications
-			// sharing an id replace each other and missing or invalid ids all map to 0.
+			// sharing an id replace each other, with the newest extras, and missing or invalid ids
+			// all map to 0.
 			var notifId = 0;
 
 			if(notification.Extras.ContainsKey("notification_id")){
@@ -120,7 +121,7 @@ namespace GaldeTix
 				this,
 				title,
 				description,
-				PendingIntent.GetActivity(this, notifId, intent, PendingIntentFlags.OneShot)
+				PendingIntent.GetActivity(this, notifId, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent)
 			);
 
 			notificationManager.Notify (notifId, localNotification);

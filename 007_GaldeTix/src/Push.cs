@@ -100,6 +100,7 @@ namespace GaldeTix
 		public static void Unregister (Context context)
 		{
 			Intent intent = new Intent ("com.google.android.c2dm.intent.UNREGISTER");
+			intent.SetPackage ("com.google.android.gsf");
 			intent.PutExtra ("app", PendingIntent.GetBroadcast (context, 0, new Intent (), 0));
 			context.StartService (intent);
 		}
