@@ -145,14 +145,11 @@ namespace CaldaVio.DL
 							if (!updated)await System.Threading.Tasks.Task.Delay (500);
 						}
 
-						inUpdateSection=false;
 						return updated;
 					}else{
-						inUpdateSection=false;
 						return false;
 					}
 				} else {
-					inUpdateSection=false;
 					return false;
 				}
 			} finally {

@@ -48,12 +48,12 @@ namespace CaldaVio.UI
 			var tvTitolo = this.FindViewById<TextView> (App.Android.Resource.Id.ServiziCellTextTitle);
 			tvTitolo.Text = ((ServiziItemModel)item).Titolo;
 
+			var tvSottotitolo = this.FindViewById<TextView> (App.Android.Resource.Id.ServiziCellTextSottotitolo);
 			if (!string.IsNullOrEmpty (((ServiziItemModel)item).servizi_sottotitolo_1)) {
-				var tvSottotitolo = this.FindViewById<TextView> (App.Android.Resource.Id.ServiziCellTextSottotitolo);
 				tvSottotitolo.Visibility = ViewStates.Visible;
 				tvSottotitolo.Text = ((ServiziItemModel)item).servizi_sottotitolo_1;
 			} else {
-				this.FindViewById<TextView> (App.Android.Resource.Id.ServiziCellTextSottotitolo).Visibility = ViewStates.Gone;
+				tvSottotitolo.Visibility = ViewStates.Gone;
 			}
 
 		}

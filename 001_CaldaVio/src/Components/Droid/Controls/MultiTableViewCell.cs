@@ -15,7 +15,6 @@ namespace Components.Droid.Controls
 	{
 		View[] _items;
 		public int RowHeight;
-		bool _invalidated;
 
 		public MultiTableViewCell (int itemNo, Android.Content.Context ctx):base(ctx){
 			_items = new View[itemNo];
@@ -35,11 +34,6 @@ namespace Components.Droid.Controls
 				return _items.Length;
 			}
 		}
-		public override void Invalidate ()
-		{
-			_invalidated = true;
-			base.Invalidate ();
-		}
 		public void SetItem(View item,int atPos){
 			if (_items[atPos] != item) {
 				if (_items [atPos] != null) {
@@ -58,7 +52,6 @@ namespace Components.Droid.Controls
 		{
 			// Children are laid out on every pass, so one that asked for a new layout is placed
 			// again even when the row keeps its size.
-			_invalidated = false;
 			for (int i = 0; i < _items.Count (); i++) {
 				var v = _items [i];
 				if (v != null) {
